@@ -62,5 +62,12 @@ namespace Microsoft.SourceSafe2005
             [return: MarshalAs(UnmanagedType.Interface)]
             get;
         }
+
+        extern string IVSSVersion.LabelComment
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
     }
 }

@@ -276,13 +276,13 @@ sealed class KeyValueFile
         // The subfolder is the ID divided by 1000 and rounded down. For example, ID 12345 gives
         // backupPath\12\12345, with backupPath\12345 as the fallback.
         string backupDirectoryAbsolute = Alphaleonis.Win32.Filesystem.Path.Combine (Alphaleonis.Win32.Filesystem.Path.Combine (backupPath, backupDirectoryRelative), backupID.ToString ());
-        if (!FileHelper.ei (backupDirectoryAbsolute))
+        if (!FileHelper.Exists (backupDirectoryAbsolute))
             backupDirectoryAbsolute = Alphaleonis.Win32.Filesystem.Path.Combine (backupPath, backupID.ToString ()); // Try again in the root directory.
 
         if (String.IsNullOrEmpty (backupDirectoryAbsolute))
             throw new ArgumentException (Localization.Krepost_Message_CRIInvalidPath, "backupPath");
 
-        if (!FileHelper.ei (backupDirectoryAbsolute))
+        if (!FileHelper.Exists (backupDirectoryAbsolute))
             throw new FileNotFoundException (Localization.Krepost_Message_CRINotFound, backupDirectoryAbsolute);
 
         criFilePath = backupDirectoryAbsolute;
@@ -423,7 +423,7 @@ sealed class KeyValueFile
             foreach (KeyValuePair<string, string> property in entries)
             {
                 writeLine (file, @"key {0}", property.Key);
-                writeLine (file, @"data = {0}", property.Value);
+                writeLine (file, @"data {0}", property.Value);
             }
             writeLine (file, "end");
         }

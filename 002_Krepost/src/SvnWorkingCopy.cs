@@ -147,7 +147,7 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
     {
         if (_eventInitLog != null)
         {
-            _eventInitLog(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, e.action, this));
+            _eventInitLog(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, e.Message, this));
         }
     }
     /// <summary>
@@ -409,7 +409,7 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
             {
                 try
                 {
-                    if (FileHelper.isWildcard(updatedList[i]))
+                    if (FileHelper.Exists(updatedList[i]))
                     {
                         updatedList[i] = CorrectFolderName(updatedList[i]);
                     }

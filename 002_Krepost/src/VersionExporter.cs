@@ -107,14 +107,14 @@ public sealed partial class VersionExporter
 
         // Set up connection to VSS
         this.ssDb = new SourceSafeDatabase(vssDbPath, vssDbUser, vssPassword);
-        this.ssDb.Open();
+        this.ssDb.EnsureDatabaseIsOpen();
 
         // Register handlers for possible return values
-        this.ssDb.AddListener(new EventHandler<DatabaseMessageArgs>(this.GetDownloadThreadStdOutput));
-        this.ssDb.AddListener(new EventHandler<ItemChangedEventArgs>(this.GetDownloadThreadStdOutput));
-        this.ssDb.AddListener(new EventHandler<FileFoundArgs>(this.GetDownloadThreadStdOutput));
-        this.ssDb.AddListener(new EventHandler<VersionDownloadArgs>(this.GetDownloadThreadStdOutput));
-        this.ssDb.AddListener(new EventHandler(this.GetDownloadThreadStdOutput));
+        this.ssDb.Exception += new EventHandler<DatabaseMessageArgs>(this.GetDownloadThreadStdOutput);
+        this.ssDb.KreposterErrorLog += new EventHandler<ItemChangedEventArgs>(this.GetDownloadThreadStdOutput);
+        this.ssDb.KreposterVerboseLog += new EventHandler<FileFoundArgs>(this.GetDownloadThreadStdOutput);
+        this.ssDb.KreposterActionStarting += new EventHandler<VersionDownloadArgs>(this.GetDownloadThreadStdOutput);
+        this.ssDb.KreposterDebugLog += new EventHandler(this.GetDownloadThreadStdOutput);
     }
     #endregion
 

@@ -78,7 +78,7 @@ public sealed class VssExporter
     public void Connect(string vssPath, string vssUser, string vssPwd)
     {
         this.ssDb = new SourceSafeDatabase(vssPath, vssUser, vssPwd);
-        this.ssDb.Open();
+        this.ssDb.EnsureDatabaseIsOpen();
         // The path and credentials are kept so that ExportVersions can open its own
         // VersionExporter connection with them.
         this.vssDbPath = vssPath;
@@ -87,7 +87,7 @@ public sealed class VssExporter
 
         // Every database message opens a modal error box, which blocks the calling thread until it
         // is dismissed.
-        ssDb.AddListener(new EventHandler<DatabaseMessageArgs>(ssDb_entry));
+        ssDb.Exception += new EventHandler<DatabaseMessageArgs>(ssDb_entry);
     }
 
     void ssDb_entry(object sender, DatabaseMessageArgs e)
@@ -97,7 +97,7 @@ public sealed class VssExporter
 
     public VSSItem GetRootItem()
     {
-        return ssDb.GetItem(StringDecoder.DecodeString(1907189400), null);
+        return ssDb.GetVSSItemByPath(StringDecoder.DecodeString(1907189400), null);
     }
 
     /// <summary>
@@ -128,6 +128,16 @@ public sealed class VssExporter
         // was created.
         if (outputArchive == null)
             this.outputArchive = new ArchiveWriter(Path.Combine(downloadDirectory, StringDecoder.DecodeString(1907193240) + ChangeMerger.FormatTimestamp(DateTime.Now) + StringDecoder.DecodeString(1907179758)));
+    }
+
+    /// <summary>
+    /// Takes the time of the previous import from the change-set files it left in the work folder,
+    /// so that an import commits only what is newer; with none there, every change is kept.
+    /// </summary>
+    public void SetTime0806()
+    {
+        FileInfo[] changesets = new DirectoryInfo(GetOutputDirectory()).GetFiles("changeset-*.xml");
+        lastRun = changesets.Length == 0 ? new DateTime?() : changesets.Max(info => info.LastWriteTime);
     }
 
     public void ExportVersions()

@@ -37,7 +37,7 @@ namespace Dalraren.Krepost.Forms
                 warningText.Text = CLocalization.STR_Page08Error2;
                 return;
             }
-            this._parent.Job.LocalArchivesData(pathTextBox.Text.Trim());
+            this._parent.Job.SetOutputDirectory(pathTextBox.Text.Trim());
 
             this._parent.NavigateTo(new WizardPage08());
         }

@@ -32,7 +32,7 @@ namespace Dalraren.Krepost.Forms
             _parent.IsCancelButtonEnabled = true;
             _parent.FormStatusMessage = CLocalization.STR_Page09FormStatusMessage;
 
-            this.learnMoreLink.NavigateUri = new Uri(_parent.Job.GetLocalArchiveDirectory());
+            this.learnMoreLink.NavigateUri = new Uri(_parent.Job.GetOutputDirectory());
             this.summaryText.Text = string.Empty;
             this.detailText.Text = string.Empty;
 
@@ -40,11 +40,11 @@ namespace Dalraren.Krepost.Forms
 
             // WizardPage07 only stores folders that existed when Next was pressed, so a missing
             // folder here is raised as an exception rather than a warning.
-            if (!AlphaFS_Directory.Exists(_parent.Job.GetLocalArchiveDirectory()))
+            if (!AlphaFS_Directory.Exists(_parent.Job.GetOutputDirectory()))
             {
                 throw new Exception(CConstants.FILE_ARCHIVE_NODIR);
             }
-            DirectoryInfo info = new DirectoryInfo(_parent.Job.GetLocalArchiveDirectory());
+            DirectoryInfo info = new DirectoryInfo(_parent.Job.GetOutputDirectory());
             // Only the top folder is searched for the CConstants.VSS_NAME_ARCHIVE pattern; the
             // list is kept for the delete button.
             _DatAryFiles = info.GetFiles(CConstants.VSS_NAME_ARCHIVE);

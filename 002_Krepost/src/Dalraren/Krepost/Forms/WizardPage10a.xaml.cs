@@ -62,7 +62,7 @@ namespace Dalraren.Krepost.Forms
 
             try
             {
-                _parent.Job.VssArchiveData(_libvissXexe, _libvissXuser, _libvissXpass);
+                _parent.Job.Connect(_libvissXexe, _libvissXuser, _libvissXpass);
             }
             catch (Exception ex)
             {

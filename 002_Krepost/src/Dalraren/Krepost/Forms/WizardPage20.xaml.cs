@@ -53,7 +53,7 @@ namespace Dalraren.Krepost.Forms
             // loaded branches.
             if (this._rootVssViewItems == null || _rootVssView == null)
             {
-                _rootVssView = _GetTreeNode(_containerWindow.Job.GetVssRoot());
+                _rootVssView = _GetTreeNode(_containerWindow.Job.GetRootItem());
                 _rootVssView.IsChecked = true;
                 _rootVssView.InitializeHierarchy();
                 _rootVssViewItems = new List<CheckableTreeNode>() { _rootVssView };
@@ -86,7 +86,7 @@ namespace Dalraren.Krepost.Forms
             {
                 vssFolders.Add(item.sourceSafeItem);
             }
-            _containerWindow.Job.VssProjects(vssFolders);
+            _containerWindow.Job.SortItems(vssFolders);
             _containerWindow.NavigateTo(new WizardPage30());
         }
 

@@ -41,7 +41,7 @@ namespace Dalraren.Krepost.Forms {
             this.Ciac.IsNextButtonEnabled = false;
             this.Ciac.IsCancelButtonEnabled = true;
             this.Ciac.FormStatusMessage = System.String.Empty;
-            this.Ciac.Job.outputArchive.SetReady();
+            this.Ciac.Job.outputArchive.Reset();
             this.Ciac.Job.AddCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Engine_Event));
             this.Ciac.Job.AddCompletedListener(new System.EventHandler<System.EventArgs>(this.Engine_Done));
             System.Threading.ThreadStart Ts = new System.Threading.ThreadStart(this.Ciac.Job.ExportVersions);
@@ -61,7 +61,7 @@ namespace Dalraren.Krepost.Forms {
         
         private void Engine_Event(object sender, ProgressEventArgs e) {
             lock (this.Ciac.Job.outputArchive) {
-                this.Ciac.Job.outputArchive.PatchWith(e.EngineEvent);
+                this.Ciac.Job.outputArchive.PatchWith(e.Message);
             }
             this.SafeUpdateUI(this.LblProgressLine);
         }

@@ -53,7 +53,7 @@ namespace Dalraren.Krepost.Forms {
             this.LblSelectionHint.Text = System.String.Empty;
             if (((this.mStaticRootList == null) 
                         || (this.mCurrentItem == null))) {
-                this.mCurrentItem = this.CreateCheckableTreeNode("(racine)", "(racine)", true);
+                this.mCurrentItem = this.CreateCheckableTreeNode("(racine)", System.String.Empty, true);
                 this.mCurrentItem.IsChecked = true;
                 this.mCurrentItem.InitializeHierarchy();
                 this.mStaticRootList = new System.Collections.Generic.List<CheckableTreeNode>(new CheckableTreeNode[] {

@@ -56,7 +56,7 @@ namespace Dalraren.Krepost.Forms {
         private void Job_MessagesChanged(object sender, ProgressEventArgs e) {
             // Adds are serialized with any other code that locks the same archive.
             lock (this.mainWindow.Job.outputArchive) {
-                this.mainWindow.Job.outputArchive.AddAction(e.lastAction);
+                this.mainWindow.Job.outputArchive.PatchWith(e.Message);
             }
             this.SetBlockText(this.StatusText);
         }
@@ -77,7 +77,7 @@ namespace Dalraren.Krepost.Forms {
             }
             // If reading the latest entry fails, the previous text stays.
             try {
-                textBlock.Text = this.mainWindow.Job.outputArchive.last();
+                textBlock.Text = this.mainWindow.Job.outputArchive.GetLastMessage();
             }
             catch (System.Exception) {
             }

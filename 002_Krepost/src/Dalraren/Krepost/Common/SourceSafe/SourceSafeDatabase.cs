@@ -331,7 +331,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
             var item = GetVSSItemByPath(owner_path3, VSSItem.PreLoadOptions.AsContained, null) as ItemReference;
 
             // Only an exact Spec match is returned. Items of any other wrapper type are skipped.
-            foreach (VSSItem ss in item.GetContents())
+            foreach (VSSItem ss in item.GetItems())
             {
                 if (ss is VSSFile && ss.Spec == path)
                 {
@@ -344,6 +344,32 @@ namespace Dalraren.Krepost.Common.SourceSafe
             }
             Logger._debug(string.Format("[SourceSafeDatabase.GetVSSItemByPathNoVersion] Couldn't find an item at \"{0}\". Throwing exception.", path));
             throw new Exception("Couldn't find Source Safe item: " + path);
+        }
+
+        /// <summary>
+        /// Walks the item at spec and everything below it. Each file is loaded with its history,
+        /// which raises a VersionDownloadArgs for each of its versions (newest first), then its
+        /// FileFoundArgs. Each project raises an ItemChangedEventArgs with the options it is walked
+        /// under, and Rollback added when the project is deleted. With the Deleted option, deleted
+        /// items are walked too.
+        /// </summary>
+        public void ProcessItem(string spec, VSSItem.PreLoadOptions options, ItemReference parent)
+        {
+            ProcessItem(GetVSSItemByPath(spec, options | VSSItem.PreLoadOptions.FileHistory, parent), options);
+        }
+
+        private void ProcessItem(VSSItem item, VSSItem.PreLoadOptions options)
+        {
+            ItemReference project = item as ItemReference;
+            if (project == null)
+            {
+                return;
+            }
+            OnKreposterErrorLog(this, new ItemChangedEventArgs(project, project.Deleted ? options | VSSItem.PreLoadOptions.Rollback : options));
+            foreach (VSSItem child in project.GetItems())
+            {
+                ProcessItem(child, options);
+            }
         }
 
         public void OnException(object sender, DatabaseMessageArgs e)

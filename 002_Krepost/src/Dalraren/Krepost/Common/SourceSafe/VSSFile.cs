@@ -61,7 +61,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
         try
         {
           DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.ItemPropertiesFailed, ex, (object) this);
-          this.db.RaiseEvent((object) this, exception);
+          this.db.OnException((object) this, exception);
         }
         catch (Exception)
         {
@@ -74,7 +74,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
       if ((preLoadOptions & VSSItem.PreLoadOptions.FileHistory) == VSSItem.PreLoadOptions.FileHistory)
         this.LoadFileHistory((object) item);
       // Raised last so listeners see the extension and any preloaded history.
-      this.db.RaiseEvent((object) this, new FileFoundArgs(this));
+      this.db.OnKreposterVerboseLog((object) this, new FileFoundArgs(this));
     }
 
     public VSSFile(SourceSafeDatabase db, Microsoft.SourceSafe6.IVSSItem item, VSSItem.PreLoadOptions preLoadOptions, ItemReference parent)
@@ -94,7 +94,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
         try
         {
           DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.ItemPropertiesFailed, ex, (object) this);
-          this.db.RaiseEvent((object) this, exception);
+          this.db.OnException((object) this, exception);
         }
         catch (Exception)
         {
@@ -104,7 +104,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
         this.Extension = this.Spec.Substring(this.Spec.LastIndexOf(StringDecoder.DecodeString(1907189919)) + 1).ToLower();
       if ((preLoadOptions & VSSItem.PreLoadOptions.FileHistory) == VSSItem.PreLoadOptions.FileHistory)
         this.LoadFileHistory((object) item);
-      this.db.RaiseEvent((object) this, new FileFoundArgs(this));
+      this.db.OnKreposterVerboseLog((object) this, new FileFoundArgs(this));
     }
 
     /// <summary>
@@ -217,7 +217,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
             try
             {
               DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.GetVersionsFailed, (Exception) ex, (object) this);
-              this.db.RaiseEvent((object) this, exception);
+              this.db.OnException((object) this, exception);
             }
             catch (Exception)
             {
@@ -341,7 +341,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
             try
             {
               DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.GetLabelItemFailed, (Exception) ex, (object) this);
-              this.db.RaiseEvent((object) this, exception);
+              this.db.OnException((object) this, exception);
             }
             catch (Exception)
             {

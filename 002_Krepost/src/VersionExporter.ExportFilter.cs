@@ -1,0 +1,85 @@
+using System;
+using Dalraren.Krepost.Common.SourceSafe;
+
+public sealed partial class VersionExporter
+{
+    /// <summary>
+    /// Decides for each version, in the order the history offers them (newest first), whether it
+    /// is stored. The rules, in order: a file whose spec ends with an excluded pattern, or whose
+    /// size passes the per-file limit (megabytes), is left out whole; a version older than the date
+    /// filter is left out alone; once the download budget is spent, no further version is stored;
+    /// with updateLatest, only the newest version of each file is stored.
+    /// </summary>
+    private sealed partial class ExportFilter
+    {
+        public void SetMaxDownloadSize(long maxBytes)
+        {
+            this.maxDownloadSize = maxBytes;
+        }
+
+        public void SetNumberOfDownloadedBytesSoFar(long numberOfBytes)
+        {
+            this.downloadedBytesSoFar = numberOfBytes;
+        }
+
+        public void AddVSSItemString(string spec, long minSize, long maxSize)
+        {
+            this.itemRules[spec] = new FileRule(spec, minSize, maxSize);
+        }
+
+        public VersionDecision ProcessFile(VSSVersion version, bool updateLatest)
+        {
+            VSSFile file = (VSSFile)version.VSSItem;
+            if (file != this.currentFile)
+            {
+                this.currentFile = file;
+                this.currentVersionCount = 0;
+            }
+
+            if (this.excludedSpecs.Contains(file.Spec))
+                return VersionDecision.DoNotProcessAnyVersion;
+            if (!this.includedSpecs.Contains(file.Spec))
+            {
+                foreach (FileRule rule in this.itemRules.Values)
+                {
+                    if (file.Spec.EndsWith(rule.pattern, StringComparison.InvariantCultureIgnoreCase)
+                        && (rule.minSize == Int64.MaxValue || file.Size >= rule.minSize)
+                        && (rule.maxSize == Int64.MaxValue || file.Size <= rule.maxSize))
+                    {
+                        this.excludedSpecs.Add(file.Spec);
+                        return VersionDecision.DoNotProcessAnyVersion;
+                    }
+                }
+                this.includedSpecs.Add(file.Spec);
+            }
+
+            // The size decides the next two rules; -1 means it is learnt from the download.
+            bool sizeNeeded = this.sizeLimit.HasValue || this.maxDownloadSize != Int64.MaxValue;
+            if (sizeNeeded && file.Size == -1)
+                return VersionDecision.UnknownFileSize;
+            if (this.sizeLimit.HasValue && file.Size > this.sizeLimit.Value * 1024 * 1024)
+                return VersionDecision.DoNotProcessAnyVersion;
+
+            if (this.filterDate.HasValue && version.Date < this.filterDate.Value)
+                return VersionDecision.DoNotProcessThisRevision;
+
+            this.currentVersionCount++;
+            if (updateLatest && this.currentVersionCount > 1)
+                return VersionDecision.DoNotProcessFurtherVersions;
+
+            if (this.maxDownloadSize != Int64.MaxValue)
+            {
+                // Bytes counted before this run are taken as none when no count was given.
+                long soFar = this.downloadedBytesSoFar == Int64.MaxValue ? 0 : this.downloadedBytesSoFar;
+                if (this.limitReached || soFar + file.Size > this.maxDownloadSize)
+                {
+                    this.limitReached = true;
+                    return VersionDecision.DoNotProcessFurtherVersions;
+                }
+                this.downloadedBytesSoFar = soFar + file.Size;
+            }
+
+            return updateLatest ? VersionDecision.ProcessOnlyThisLatestVersion : VersionDecision.ProcessAllVersions;
+        }
+    }
+}
