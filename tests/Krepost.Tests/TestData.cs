@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using Dalraren.Krepost.Common.SourceSafe;
 
+// The wizard's jobs share one VssExporter, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Temporary folders, stand-in SourceSafe databases and Subversion repositories for the tests.
 /// </summary>
