@@ -27,6 +27,7 @@ public class WorkFolderTests
         foreach (AlphaFS.FileInfo package in packages)
             package.Delete();
         Assert.Empty(new AlphaFS.DirectoryInfo(folder).GetFiles(CConstants.VSS_NAME_ARCHIVE));
+        Directory.Delete(Path.GetDirectoryName(folder), true);
     }
 
     /// <summary>
@@ -43,5 +44,6 @@ public class WorkFolderTests
         job.SetTime0806();
         Assert.Equal(new System.DateTime(2010, 5, 1), VssExporter.lastRun);
         VssExporter.lastRun = null;
+        Directory.Delete(folder, true);
     }
 }
