@@ -18,7 +18,9 @@ public sealed class ArchiveFile
     {
         this.ArchivePath = Path.Combine(directory, fileName);
         this.stream = File.Create(this.ArchivePath);
-        this.zip = new ZipOutputStream(this.stream);
+        // Names are cleaned once, in AddFile, and stored as given: SharpZipLib's own name
+        // transform would clean them again and refuses an empty name.
+        this.zip = new ZipOutputStream(this.stream) { NameTransform = null };
     }
 
     public void AddFile(string entryName, byte[] data)

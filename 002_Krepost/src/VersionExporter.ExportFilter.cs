@@ -5,10 +5,10 @@ public sealed partial class VersionExporter
 {
     /// <summary>
     /// Decides for each version, in the order the history offers them (newest first), whether it
-    /// is stored. The rules, in order: a file whose spec ends with an excluded pattern, or whose
-    /// size passes the per-file limit (megabytes), is left out whole; a version older than the date
-    /// filter is left out alone; once the download budget is spent, no further version is stored;
-    /// with updateLatest, only the newest version of each file is stored.
+    /// is stored. The rules, in order: a file whose spec ends with an excluded pattern is left out
+    /// whole; a version older than the date filter is left out alone; a file whose size passes the
+    /// per-file limit (megabytes) is left out whole; with updateLatest, only the newest version of
+    /// each file is stored; once the download budget is spent, no further version is stored.
     /// </summary>
     private sealed partial class ExportFilter
     {
@@ -53,15 +53,17 @@ public sealed partial class VersionExporter
                 this.includedSpecs.Add(file.Spec);
             }
 
+            // Decided before the size is asked for: the second pass, once the size is known, takes
+            // no DoNotProcessThisRevision.
+            if (this.filterDate.HasValue && version.Date < this.filterDate.Value)
+                return VersionDecision.DoNotProcessThisRevision;
+
             // The size decides the next two rules; -1 means it is learnt from the download.
             bool sizeNeeded = this.sizeLimit.HasValue || this.maxDownloadSize != Int64.MaxValue;
             if (sizeNeeded && file.Size == -1)
                 return VersionDecision.UnknownFileSize;
             if (this.sizeLimit.HasValue && file.Size > this.sizeLimit.Value * 1024 * 1024)
                 return VersionDecision.DoNotProcessAnyVersion;
-
-            if (this.filterDate.HasValue && version.Date < this.filterDate.Value)
-                return VersionDecision.DoNotProcessThisRevision;
 
             this.currentVersionCount++;
             if (updateLatest && this.currentVersionCount > 1)

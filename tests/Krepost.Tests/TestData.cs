@@ -29,6 +29,38 @@ public static class TestData
     }
 
     /// <summary>
+    /// The stand-in database the SourceSafe and export tests share; gives its srcsafe.ini (users
+    /// admin/secret and guest). $/Alpha (label R1) holds a.txt (versions 1 and 3, own labels v0
+    /// and v1, version 5 dated at the 2011 cut-off) and Sub/b.txt; $/Beta holds c.exe and the
+    /// deleted project Old with d.txt.
+    /// </summary>
+    public static string NewDatabase()
+    {
+        string root = NewFolder();
+        WriteFiles(root,
+            "srcsafe.ini", "Data_Path = data\n",
+            "users.txt", "admin secret\nguest\n",
+            "data/Alpha/project.txt", "date: 2005-03-20 12:00:00\nuser: admin\naction: Labeled\nlabel: R1\nlabelcomment: release\n",
+            "data/Alpha/a.txt/history.txt",
+            "date: 2005-03-01 09:00:00\nuser: ann\naction: Created\ncomment: first\n\n" +
+            "date: 2005-03-02 09:00:00\nuser: ann\naction: Labeled\nlabel: v0\n\n" +
+            "date: 2005-03-05 10:00:00\nuser: bob\naction: Checked in $/Alpha\ncomment: second\n\n" +
+            "date: 2005-03-06 11:00:00\nuser: bob\naction: Labeled\nlabel: v1\nlabelcomment: ok\n\n" +
+            "date: 2011-01-01 00:00:00\nuser: ann\naction: Checked in $/Alpha\ncomment: late\n",
+            "data/Alpha/a.txt/1", "one",
+            "data/Alpha/a.txt/3", "two!",
+            "data/Alpha/a.txt/5", "late!",
+            "data/Alpha/Sub/b.txt/history.txt", "date: 2005-03-12 09:00:00\nuser: ann\naction: Created\n",
+            "data/Alpha/Sub/b.txt/1", "bee",
+            "data/Beta/c.exe/history.txt", "date: 2005-02-01 09:00:00\nuser: bob\naction: Created\n",
+            "data/Beta/c.exe/1", "MZ",
+            "data/Beta/Old/project.txt", "deleted: yes\n",
+            "data/Beta/Old/d.txt/history.txt", "date: 2005-01-01 09:00:00\nuser: bob\naction: Created\n",
+            "data/Beta/Old/d.txt/1", "dee");
+        return Path.Combine(root, "srcsafe.ini");
+    }
+
+    /// <summary>
     /// A database as the wizard would hold it once connected, opened behind the signing-key check
     /// of EnsureDatabaseIsOpen: the stand-in is opened directly and set on the wrapper.
     /// </summary>
