@@ -504,10 +504,31 @@ namespace SourceSafeStandIn
     }
 }
 
+namespace SourceSafeStandIn
+{
+    using System.Collections;
+
+    /// <summary>A project's children or a file's history, for both interop namespaces.</summary>
+    internal sealed class StandInList : Microsoft.SourceSafe2005.IVSSItems, Microsoft.SourceSafe2005.IVSSVersions,
+        Microsoft.SourceSafe6.IVSSItems, Microsoft.SourceSafe6.IVSSVersions
+    {
+        private readonly IList entries;
+
+        public StandInList(IList entries)
+        {
+            this.entries = entries;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return entries.GetEnumerator();
+        }
+    }
+}
+
 namespace Microsoft.SourceSafe2005
 {
     using System;
-    using System.Collections;
     using System.Linq;
     using SourceSafeStandIn;
 
@@ -558,12 +579,12 @@ namespace Microsoft.SourceSafe2005
 
         public IVSSVersions get_Versions(int iFlags)
         {
-            return new StandInVersions(view.History().Select(e => (VSSVersion)new StandInVersion(e)).ToList());
+            return new StandInList(view.History().Select(e => (VSSVersion)new StandInVersion(e)).ToList());
         }
 
         public IVSSItems get_Items(bool IncludeDeleted)
         {
-            return new StandInItems(view.Node.Children(IncludeDeleted).Select(n => (VSSItem)new StandInItem(new View(n, null))).ToList());
+            return new StandInList(view.Node.Children(IncludeDeleted).Select(n => (VSSItem)new StandInItem(new View(n, null))).ToList());
         }
     }
 
@@ -585,42 +606,11 @@ namespace Microsoft.SourceSafe2005
         public string LabelComment { get { return entry.Record.LabelComment; } }
         public VSSItem VSSItem { get { return new StandInItem(entry.Item); } }
     }
-
-    internal sealed class StandInItems : IVSSItems
-    {
-        private readonly IList items;
-
-        public StandInItems(IList items)
-        {
-            this.items = items;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-    }
-
-    internal sealed class StandInVersions : IVSSVersions
-    {
-        private readonly IList versions;
-
-        public StandInVersions(IList versions)
-        {
-            this.versions = versions;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return versions.GetEnumerator();
-        }
-    }
 }
 
 namespace Microsoft.SourceSafe6
 {
     using System;
-    using System.Collections;
     using System.Linq;
     using SourceSafeStandIn;
 
@@ -668,12 +658,12 @@ namespace Microsoft.SourceSafe6
 
         public IVSSVersions get_Versions(int iFlags)
         {
-            return new StandInVersions(view.History().Select(e => (VSSVersion)new StandInVersion(e)).ToList());
+            return new StandInList(view.History().Select(e => (VSSVersion)new StandInVersion(e)).ToList());
         }
 
         public IVSSItems get_Items(bool IncludeDeleted)
         {
-            return new StandInItems(view.Node.Children(IncludeDeleted).Select(n => (IVSSItem)new StandInItem(new View(n, null))).ToList());
+            return new StandInList(view.Node.Children(IncludeDeleted).Select(n => (IVSSItem)new StandInItem(new View(n, null))).ToList());
         }
     }
 
@@ -694,35 +684,5 @@ namespace Microsoft.SourceSafe6
         public string Label { get { return entry.Record.Label; } }
         public string LabelComment { get { return entry.Record.LabelComment; } }
         public IVSSItem VSSItem { get { return new StandInItem(entry.Item); } }
-    }
-
-    internal sealed class StandInItems : IVSSItems
-    {
-        private readonly IList items;
-
-        public StandInItems(IList items)
-        {
-            this.items = items;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return items.GetEnumerator();
-        }
-    }
-
-    internal sealed class StandInVersions : IVSSVersions
-    {
-        private readonly IList versions;
-
-        public StandInVersions(IList versions)
-        {
-            this.versions = versions;
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return versions.GetEnumerator();
-        }
     }
 }
