@@ -18,7 +18,8 @@ public sealed class ArchiveFile
     {
         this.ArchivePath = Path.Combine(directory, fileName);
         this.stream = File.Create(this.ArchivePath);
-        this.zip = new ZipOutputStream(this.stream);
+        // AddFile cleans the names itself; the stream's default transform would refuse an empty one.
+        this.zip = new ZipOutputStream(this.stream) { NameTransform = null };
     }
 
     public void AddFile(string entryName, byte[] data)

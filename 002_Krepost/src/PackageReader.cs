@@ -29,7 +29,7 @@ public sealed class PackageReader
     /// <summary>
     /// Writes each entry to its path under the working-copy root and puts the files that are new
     /// to the working copy under version control. Gives the new files; extractedFiles gets every
-    /// file written.
+    /// file written and every folder made for one.
     /// </summary>
     public IEnumerable<string> ExtractList(Dictionary<string, string> entries, string workingCopyRoot, SvnWorkingCopy workingCopy, out List<string> extractedFiles)
     {
@@ -42,6 +42,14 @@ public sealed class PackageReader
                 string target = Alphaleonis.Win32.Filesystem.Path.Combine(workingCopyRoot, entry.Value.Replace('/', '\\'));
                 // The working copy is a fresh checkout, so a file not there yet is new to it.
                 bool isNew = !File.Exists(target);
+                // Folders made for the file go into the commit too: svn commits no new file without
+                // its new folder.
+                string folder = target.Substring(0, target.LastIndexOf('\\') + 1);
+                while (folder.Length > workingCopyRoot.Length && !Directory.Exists(folder))
+                {
+                    extractedFiles.Add(folder);
+                    folder = folder.Substring(0, folder.TrimEnd('\\').LastIndexOf('\\') + 1);
+                }
                 Directory.CreateDirectory(new Alphaleonis.Win32.Filesystem.FileInfo(target).Directory.FullName);
                 File.WriteAllBytes(target, ReadEntry(zip, entry.Key));
                 extractedFiles.Add(target);

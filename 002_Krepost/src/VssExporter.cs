@@ -275,7 +275,9 @@ public sealed class VssExporter
     /// </summary>
     public void DeleteOldFiles()
     {
-        FileInfo[] files = new DirectoryInfo(GetOutputDirectory()).GetFiles(StringDecoder.DecodeString(1907179717));
+        string pattern = StringDecoder.DecodeString(1907179717);
+        // An empty pattern matches no file, as on .NET Framework; Mono throws for it instead.
+        FileInfo[] files = pattern.Length == 0 ? new FileInfo[0] : new DirectoryInfo(GetOutputDirectory()).GetFiles(pattern);
 
         foreach (FileInfo info in files.OrderBy(info => info.FullName))
         {
