@@ -79,14 +79,11 @@ namespace SharpSvn
                 // svn update takes no --targets file, so the paths go on the command line.
                 a.Add(Target(LocalPath(path)));
             }
-            string output = Run(a, args, null, true);
-            if (output == null)
+            if (Run(a, args, null, false) == null)
             {
                 return false;
             }
-            // "At revision 5." / "Updated to revision 5." (messages are kept in English here).
-            MatchCollection m = Regex.Matches(output, @"revision (\d+)\.");
-            result = new SvnUpdateResult(m.Count > 0 ? long.Parse(m[m.Count - 1].Groups[1].Value) : -1);
+            result = new SvnUpdateResult();
             return true;
         }
 
@@ -164,7 +161,7 @@ namespace SharpSvn
             {
                 var wcStatus = (XmlElement)entry.SelectSingleNode("wc-status");
                 string item = wcStatus == null ? "none" : wcStatus.GetAttribute("item");
-                statuses.Add(new SvnStatusEventArgs(entry.GetAttribute("path"), ToStatus(item)));
+                statuses.Add(new SvnStatusEventArgs(ToStatus(item)));
             }
             return true;
         }

@@ -142,25 +142,18 @@ namespace SharpSvn
 
     public sealed class SvnUpdateResult
     {
-        internal SvnUpdateResult(long revision)
+        internal SvnUpdateResult()
         {
-            Revision = revision;
         }
-
-        /// <summary>The revision svn reported ("At revision N." / "Updated to revision N."), -1 if none.</summary>
-        public long Revision { get; private set; }
     }
 
     public sealed class SvnStatusEventArgs
     {
-        internal SvnStatusEventArgs(string path, SvnStatus localContentStatus)
+        internal SvnStatusEventArgs(SvnStatus localContentStatus)
         {
-            Path = path;
             LocalContentStatus = localContentStatus;
         }
 
-        /// <summary>The path as svn printed it.</summary>
-        public string Path { get; private set; }
         public SvnStatus LocalContentStatus { get; private set; }
     }
 
