@@ -5,10 +5,10 @@ namespace Microsoft.SourceSafe2005 {
     internal sealed partial class IVSSEvents_EventProvider {
 
         /// <summary>
-        /// Unadvises every sink still attached and releases the connection point. Dispose calls it
-        /// directly.
+        /// Unadvises every sink still attached and releases the connection point. Dispose reaches
+        /// it through reflection.
         /// </summary>
-        public void Finalize() {
+        ~IVSSEvents_EventProvider() {
             try {
                 Monitor.Enter(this);
                 if ((m_ConnectionPoint != null)) {

@@ -913,11 +913,11 @@ namespace Microsoft.SourceSafe2005 {
         }
         
         /// <summary>
-        /// Runs the finalization logic directly, then suppresses the finalizer so that cleanup does
-        /// not run a second time from the finalizer thread.
+        /// Runs the finalizer through reflection, as C# calls no finalizer directly, then
+        /// suppresses it so that cleanup does not run a second time from the finalizer thread.
         /// </summary>
         public void Dispose() {
-            Finalize();
+            typeof(IVSSEvents_EventProvider).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             GC.SuppressFinalize(this);
         }
     }

@@ -119,7 +119,7 @@ public sealed class FolderPickerDialog : CommonDialog
                         // read.
                         IntPtr pathBuffer = Marshal.AllocHGlobal(MAX_PATH * Marshal.SystemDefaultCharSize);
                         bool retVal = ShellNative.Shell32.SHGetPathFromIDList(itemId, pathBuffer);
-                        string folderPath = Marshal.PtrToStringAuto(pathBuffer);
+                        string folderPath = retVal ? Marshal.PtrToStringAuto(pathBuffer) : null;
                         Marshal.FreeHGlobal(pathBuffer);
                         ShellNative.User32.SendMessage(new HandleRef(null, hwnd), BFFM_ENABLEOK, 0, retVal ? 1 : 0);
                         if (retVal && !string.IsNullOrEmpty(folderPath))
@@ -169,8 +169,11 @@ public sealed class FolderPickerDialog : CommonDialog
         bool result = false;
         if (_selection == IntPtr.Zero)
         {
-            // Falls back to the desktop (CSIDL 0) and throws if that also fails.
-            ShellNative.Shell32.SHGetSpecialFolderLocation(hwndOwner, (int)_rootFolder, ref _selection);
+            // Printer and computer modes root again at their own folder; otherwise falls back to
+            // the desktop (CSIDL 0) and throws if that also fails.
+            int rootFolder = (_dialogMode & BIF_BROWSEFORPRINTER) == BIF_BROWSEFORPRINTER ? CSIDL_PRINTERS
+                : (_dialogMode & BIF_BROWSEFORCOMPUTER) == BIF_BROWSEFORCOMPUTER ? CSIDL_NETWORK : (int)_rootFolder;
+            ShellNative.Shell32.SHGetSpecialFolderLocation(hwndOwner, rootFolder, ref _selection);
             if (_selection == IntPtr.Zero)
             {
                 ShellNative.Shell32.SHGetSpecialFolderLocation(hwndOwner, 0, ref _selection);
@@ -181,7 +184,7 @@ public sealed class FolderPickerDialog : CommonDialog
             }
         }
         this._editHandle = IntPtr.Zero;
-        if (_includeFiles) _dialogMode |= BIF_DONTGOBELOWDOMAIN;
+        if (_includeFiles) _dialogMode |= BIF_BROWSEINCLUDEFILES;
         if (_newDialogStyle) _dialogMode |= BIF_NEWDIALOGSTYLE;
         if (!_showNewFolderButton) _dialogMode |= BIF_NONEWFOLDERBUTTON;
         if (_showEditBox) _dialogMode |= BIF_EDITBOX;
@@ -214,9 +217,10 @@ public sealed class FolderPickerDialog : CommonDialog
             pidlRet = ShellNative.Shell32.SHBrowseForFolder(browseInfo);
 
             // Printer and computer items have no file-system path, so these modes take the display
-            // name instead.
-            if ((_dialogMode & BIF_BROWSEFORPRINTER) == BIF_BROWSEFORPRINTER
-                || (_dialogMode & BIF_BROWSEFORCOMPUTER) == BIF_BROWSEFORCOMPUTER)
+            // name instead. A cancelled dialog returns no item and leaves the path as it was.
+            if (pidlRet != IntPtr.Zero
+                && ((_dialogMode & BIF_BROWSEFORPRINTER) == BIF_BROWSEFORPRINTER
+                || (_dialogMode & BIF_BROWSEFORCOMPUTER) == BIF_BROWSEFORCOMPUTER))
             {
                 this._browseFilePath = Marshal.PtrToStringAuto(browseInfo.DisplayNameBuffer);
                 result = true;
@@ -233,8 +237,7 @@ public sealed class FolderPickerDialog : CommonDialog
         finally
         {
             // The root pidl is always freed and cleared. A second ShowDialog therefore resolves
-            // the root again from _rootFolder and does not reuse what CreateNewStylePicker or
-            // CreateLegacyPicker set.
+            // the root again, the printers or network folder in those modes.
             ShellNative.IMalloc malloc = GetSHMalloc();
             malloc.Free(this._selection);
             this._selection = IntPtr.Zero;

@@ -111,8 +111,9 @@ public sealed class LogSyncJob
         {
             try
             {
-                deleteExisting = true;
+                // Only a folder whose status could be read is deleted.
                 SvnStatus status = workingCopy.GetLocalStatus(workingCopyPath);
+                deleteExisting = true;
                 if (status == SvnStatus.NotVersioned && !Directory.Exists(Path.Combine(workingCopyPath, SvnClient.AdministrativeDirectoryName)))
                 {
                     deleteExisting = false;

@@ -657,7 +657,8 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
     }
     public void OpenWorkingCopy()
     {
-        string updateAttrCommand = string.Format("whatset.cmd:{0}", WorkingCopyRoot);
+        // /c runs the script and exits; the root is one quoted argument.
+        string updateAttrCommand = string.Format("/c whatset.cmd \"{0}\"", WorkingCopyRoot);
         ProcessStartInfo processStartInfo = new ProcessStartInfo
         {
             CreateNoWindow = true,

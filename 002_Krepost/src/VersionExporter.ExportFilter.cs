@@ -6,20 +6,20 @@ public sealed partial class VersionExporter
     /// <summary>
     /// Decides for each version, in the order the history offers them (newest first), whether it
     /// is stored. The rules, in order: a file whose spec ends with an excluded pattern is left out
-    /// whole; a version older than the date filter is left out alone; a file whose size passes the
-    /// per-file limit (megabytes) is left out whole; with updateLatest, only the newest version of
-    /// each file is stored; once the download budget is spent, no further version is stored.
+    /// whole; a version older than the date filter or outside the version range is left out alone;
+    /// a file whose size passes the per-file limit (megabytes) is left out whole; with
+    /// updateLatest, only the newest version of each file is stored.
     /// </summary>
     private sealed partial class ExportFilter
     {
-        public void SetMaxDownloadSize(long maxBytes)
+        public void SetFromVersion(long version)
         {
-            this.maxDownloadSize = maxBytes;
+            this.fromVersion = version;
         }
 
-        public void SetNumberOfDownloadedBytesSoFar(long numberOfBytes)
+        public void SetToVersion(long version)
         {
-            this.downloadedBytesSoFar = numberOfBytes;
+            this.toVersion = version;
         }
 
         public void AddVSSItemString(string spec, long minSize, long maxSize)
@@ -53,14 +53,15 @@ public sealed partial class VersionExporter
                 this.includedSpecs.Add(file.Spec);
             }
 
-            // Decided before the size is asked for: the second pass, once the size is known, takes
-            // no DoNotProcessThisRevision.
+            // Decided before the size is asked for, so no version is downloaded only to be left out.
             if (this.filterDate.HasValue && version.Date < this.filterDate.Value)
                 return VersionDecision.DoNotProcessThisRevision;
+            if ((this.fromVersion != Int64.MaxValue && version.VersionNumber < this.fromVersion)
+                || (this.toVersion != Int64.MaxValue && version.VersionNumber > this.toVersion))
+                return VersionDecision.DoNotProcessThisRevision;
 
-            // The size decides the next two rules; -1 means it is learnt from the download.
-            bool sizeNeeded = this.sizeLimit.HasValue || this.maxDownloadSize != Int64.MaxValue;
-            if (sizeNeeded && file.Size == -1)
+            // The size decides the next rule; -1 means it is learnt from the download.
+            if (this.sizeLimit.HasValue && file.Size == -1)
                 return VersionDecision.UnknownFileSize;
             if (this.sizeLimit.HasValue && file.Size > this.sizeLimit.Value * 1024 * 1024)
                 return VersionDecision.DoNotProcessAnyVersion;
@@ -68,18 +69,6 @@ public sealed partial class VersionExporter
             this.currentVersionCount++;
             if (updateLatest && this.currentVersionCount > 1)
                 return VersionDecision.DoNotProcessFurtherVersions;
-
-            if (this.maxDownloadSize != Int64.MaxValue)
-            {
-                // Bytes counted before this run are taken as none when no count was given.
-                long soFar = this.downloadedBytesSoFar == Int64.MaxValue ? 0 : this.downloadedBytesSoFar;
-                if (this.limitReached || soFar + file.Size > this.maxDownloadSize)
-                {
-                    this.limitReached = true;
-                    return VersionDecision.DoNotProcessFurtherVersions;
-                }
-                this.downloadedBytesSoFar = soFar + file.Size;
-            }
 
             return updateLatest ? VersionDecision.ProcessOnlyThisLatestVersion : VersionDecision.ProcessAllVersions;
         }

@@ -59,14 +59,14 @@ public sealed partial class VersionExporter
         public DateTime? filterDate = new DateTime?();
 
         /// <summary>
-        /// Both start at Int64.MaxValue and are replaced only when ExportItems receives a value.
+        /// The version range; both start at Int64.MaxValue (no bound) and are replaced only when
+        /// ExportItems receives a value.
         /// </summary>
-        private long downloadedBytesSoFar = 0x7fffffffffffffff;
-        private long maxDownloadSize = 0x7fffffffffffffff;
+        private long toVersion = 0x7fffffffffffffff;
+        private long fromVersion = 0x7fffffffffffffff;
         private List<string> includedSpecs = new List<string>();
         private List<string> excludedSpecs = new List<string>();
         private Dictionary<string, FileRule> itemRules = new Dictionary<string, FileRule>();
-        private bool limitReached;
         private VSSFile currentFile;
         private int currentVersionCount;
 
@@ -124,16 +124,16 @@ public sealed partial class VersionExporter
     /// Call order: filter set up, first package created, items processed, last package committed.
     /// Null arguments leave the filter defaults in place.
     /// </summary>
-    public void ExportItems(long? maxBytes, long? numberOfBytesDownloadedSoFar, List<VSSItem> vssItems, bool updateLatest, List<string> excludeVSSItems, DateTime? buildDateTime, long? sharewareSize)
+    public void ExportItems(long? fromVersion, long? toVersion, List<VSSItem> vssItems, bool updateLatest, List<string> excludeVSSItems, DateTime? buildDateTime, long? sharewareSize)
     {
         this.verbose = updateLatest;
         optionCollector = new ExportFilter();
         this.AddLogListener(new EventHandler<VersionEventArgs>(this.ms_onDownloadCompleted));
 
-        if (maxBytes.HasValue)
-            optionCollector.SetMaxDownloadSize(maxBytes.Value);
-        if (numberOfBytesDownloadedSoFar.HasValue)
-            optionCollector.SetNumberOfDownloadedBytesSoFar(numberOfBytesDownloadedSoFar.Value);
+        if (fromVersion.HasValue)
+            optionCollector.SetFromVersion(fromVersion.Value);
+        if (toVersion.HasValue)
+            optionCollector.SetToVersion(toVersion.Value);
         if (buildDateTime.HasValue)
             optionCollector.filterDate = new DateTime?(buildDateTime.Value);
         if (sharewareSize.HasValue)
@@ -332,10 +332,10 @@ public sealed partial class VersionExporter
                 if (Alphaleonis.Win32.Filesystem.File.Exists(targetPath))
                 {
                     // Resolve an unknown file size from the downloaded file
-                    if (e.DiffSource != null)
+                    if (e.Source != null || e.DiffSource != null)
                     {
                         // A size of -1 marks it as unknown. It is filled in from the downloaded
-                        // file's length, but only when a diff source was downloaded.
+                        // file's length, whichever source gave it.
                         if (vssFile.Size == -1)
                             vssFile.Size = new Alphaleonis.Win32.Filesystem.FileInfo(targetPath).Length;
 
@@ -348,7 +348,8 @@ public sealed partial class VersionExporter
 
                             // Check if file can be discarded because of file size or some other flag
                             if (processingFlag == VersionDecision.DoNotProcessAnyVersion
-                                || processingFlag == VersionDecision.DoNotProcessFurtherVersions)
+                                || processingFlag == VersionDecision.DoNotProcessFurtherVersions
+                                || processingFlag == VersionDecision.DoNotProcessThisRevision)
                             {
                                 onProcessComplete.Invoke(this, new VersionEventArgs(version, processingFlag));
                                 FileHelper.tryDeleteFile(targetPath);

@@ -146,9 +146,9 @@ public sealed class VssExporter
         dt.AddLogListener(new EventHandler<ProgressEventArgs>(OnDownloadUpdate));
         try
         {
-            // Arguments are matched by position: fromVersion fills ExportItems' maxBytes,
-            // toVersion its numberOfBytesDownloadedSoFar, includedPaths its exclusion list,
-            // sinceDate its date filter and maxFileSize its per-file size limit.
+            // Arguments are matched by position: fromVersion and toVersion fill ExportItems'
+            // version range, includedPaths its exclusion list, sinceDate its date filter and
+            // maxFileSize its per-file size limit.
             dt.ExportItems(fromVersion, toVersion, vssItems, expandArchives, includedPaths, sinceDate, maxFileSize);
             // End listeners run only when ExportItems returns normally. On an exception they are
             // skipped and only the log message below is sent.

@@ -73,15 +73,15 @@ public class ExportTests : IDisposable
         Assert.Equal(new[] { "$/Alpha/a.txt (version 3)", "$/Alpha/a.txt (version 1)", "$/Alpha/Sub/b.txt (version 1)", "$/Beta/Old/d.txt (version 1)" }, contents.Errors);
     }
 
-    // The filter as ExportItems sets it up: maxBytes, bytes so far, date, size limit (MB), suffixes.
-    private static object NewFilter(long? maxBytes, long? soFar, DateTime? date, long? sizeMb, params string[] excluded)
+    // The filter as ExportItems sets it up: version range, date, size limit (MB), suffixes.
+    private static object NewFilter(long? fromVersion, long? toVersion, DateTime? date, long? sizeMb, params string[] excluded)
     {
         Type type = typeof(VersionExporter).GetNestedType("ExportFilter", BindingFlags.NonPublic);
         object filter = Activator.CreateInstance(type, true);
-        if (maxBytes.HasValue)
-            type.GetMethod("SetMaxDownloadSize").Invoke(filter, new object[] { maxBytes.Value });
-        if (soFar.HasValue)
-            type.GetMethod("SetNumberOfDownloadedBytesSoFar").Invoke(filter, new object[] { soFar.Value });
+        if (fromVersion.HasValue)
+            type.GetMethod("SetFromVersion").Invoke(filter, new object[] { fromVersion.Value });
+        if (toVersion.HasValue)
+            type.GetMethod("SetToVersion").Invoke(filter, new object[] { toVersion.Value });
         type.GetField("filterDate").SetValue(filter, date);
         type.GetField("sizeLimit").SetValue(filter, sizeMb);
         foreach (string suffix in excluded)
@@ -139,13 +139,10 @@ public class ExportTests : IDisposable
     public void AnUnknownSizeIsAskedForAndDecidedOnceTheDownloadGaveIt()
     {
         List<VSSVersion> v = Versions(-1);
-        object filter = NewFilter(100, null, null, null);
+        object filter = NewFilter(null, null, null, 1);
         Assert.Equal(Decision.UnknownFileSize, Decide(filter, v[0]));
         ((VSSFile)v[0].VSSItem).Size = 60;
         Assert.Equal(Decision.ProcessAllVersions, Decide(filter, v[0]));
-        Assert.Equal(Decision.DoNotProcessFurtherVersions, Decide(filter, v[1]));
-
-        filter = NewFilter(null, null, null, 1);
         Assert.Equal(Decision.UnknownFileSize, Decide(filter, v[2]));
         ((VSSFile)v[2].VSSItem).Size = 2 * 1024 * 1024;
         Assert.Equal(Decision.DoNotProcessAnyVersion, Decide(filter, v[2]));
@@ -160,17 +157,13 @@ public class ExportTests : IDisposable
     }
 
     [Fact]
-    public void TheDownloadBudgetCountsFromTheBytesSoFarAndThenStopsEveryFurtherVersion()
+    public void TheVersionRangeLeavesOutVersionsOutsideItWithoutAskingTheSize()
     {
-        // ExportVersions hands fromVersion on as the budget and toVersion as the bytes so far.
-        List<VSSVersion> v = Versions(4);
-        ((VSSFile)v[2].VSSItem).Size = 1;
-        object filter = NewFilter(10, 3, null, null);
-        Assert.Equal(new[] { Decision.ProcessAllVersions, Decision.DoNotProcessFurtherVersions, Decision.DoNotProcessFurtherVersions, Decision.DoNotProcessFurtherVersions },
-            Decide(filter, v));
-
-        filter = NewFilter(8, null, null, null);
-        Assert.Equal(new[] { Decision.ProcessAllVersions, Decision.ProcessAllVersions, Decision.DoNotProcessFurtherVersions },
-            Decide(filter, v.Take(3)));
+        // ExportVersions hands on page 30's start and end revisions, each bound on its own.
+        List<VSSVersion> v = Versions(-1);
+        Assert.Equal(new[] { Decision.DoNotProcessThisRevision, Decision.UnknownFileSize, Decision.UnknownFileSize, Decision.UnknownFileSize },
+            Decide(NewFilter(null, 2, null, 1), v));
+        Assert.Equal(new[] { Decision.ProcessAllVersions, Decision.DoNotProcessThisRevision, Decision.DoNotProcessThisRevision },
+            Decide(NewFilter(2, null, null, null), v.Take(3)));
     }
 }

@@ -171,6 +171,22 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void AnExistingFolderWhoseStatusCannotBeReadIsKept()
+    {
+        string work = WorkFolder(), repository = Repository();
+        SelectWorkFolder(work);
+        string folder = Path.Combine(work.Replace('\\', '/'), "ciacgui17951");
+        TestData.Run("svn", "checkout " + repository + " " + folder);
+        File.WriteAllText(Path.Combine(folder, ".svn", "wc.db"), "damaged");
+        File.WriteAllText(Path.Combine(folder, "keep.txt"), "mine");
+        List<string> messages = new List<string>();
+
+        Assert.False(Import(work, repository, messages));
+        Assert.Contains("is corrupt", messages.Last());
+        Assert.True(File.Exists(Path.Combine(folder, "keep.txt")));
+    }
+
+    [Fact]
     public void MergeOrdersDropsDuplicatesAndGroupsByUserCommentAndWindow()
     {
         SourceSafeDatabase db = Database(

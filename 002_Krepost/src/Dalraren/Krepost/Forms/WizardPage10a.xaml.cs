@@ -119,13 +119,14 @@ namespace Dalraren.Krepost.Forms
             if (String.IsNullOrEmpty(filePathTextBox.Text) || String.IsNullOrEmpty(passwordTextBox.Text))
             {
                 _parent.IsNextButtonEnabled = false;
+                resetButton.IsEnabled = false;
             }
             else
             {
                 _parent.IsNextButtonEnabled = true;
 
                 // The lower-cased comparison means any casing of CSSHelper.VSS_USER_ADMIN enables
-                // resetButton; nothing shown disables it again.
+                // resetButton; clearing the path or the user disables it again.
                 if (passwordTextBox.Text.ToLower() == CSSHelper.VSS_USER_ADMIN)
                 {
                     resetButton.IsEnabled = true;

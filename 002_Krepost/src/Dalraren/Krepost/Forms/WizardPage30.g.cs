@@ -52,11 +52,11 @@ namespace Dalraren.Krepost.Forms {
             try {
                 if ((this.ChkLimitStartRevision.IsChecked == true)) {
                     startRevision = System.Int64.Parse(this.TxtStartRevision.Text);
-                    this.Ciac.Job.toVersion = startRevision;
+                    this.Ciac.Job.fromVersion = startRevision;
                 }
                 if ((this.ChkLimitEndRevision.IsChecked == true)) {
                     endRevision = System.Int64.Parse(this.TxtEndRevision.Text);
-                    this.Ciac.Job.fromVersion = endRevision;
+                    this.Ciac.Job.toVersion = endRevision;
                 }
             }
             catch (System.Exception exc) {

@@ -36,7 +36,12 @@ namespace Dalraren.Krepost.Forms {
         /// MoveNext
         /// </summary>
         public void MoveNext() {
-            string repositoryUri = (this.TreeFolders.SelectedItem as CheckableTreeNode).Path;
+            CheckableTreeNode selectedItem = this.TreeFolders.SelectedItem as CheckableTreeNode;
+            if ((selectedItem == null)) {
+                this.LblSelectionHint.Text = "Sélectionnez un répertoire.";
+                return;
+            }
+            string repositoryUri = selectedItem.Path;
             this.Ciac.Job.SetLabelName(repositoryUri);
             this.Ciac.NavigateTo(new WizardPage70());
         }
