@@ -20,6 +20,7 @@ public sealed class FolderPickerDialog : CommonDialog
     private const int BIF_STATUSTEXT = 0x0004;
     private const int BIF_EDITBOX = 0x0010;
     private const int BIF_NEWDIALOGSTYLE = 0x0040;
+    private const int BIF_USENEWUI = 0x0050;
     private const int BIF_NONEWFOLDERBUTTON = 0x0200;
     private const int BIF_BROWSEFORCOMPUTER = 0x1000;
     private const int BIF_BROWSEFORPRINTER = 0x2000;
@@ -31,8 +32,8 @@ public sealed class FolderPickerDialog : CommonDialog
     // Methods
     public FolderPickerDialog() 
     {
-        // Reset does not touch _dialogMode, _selectOnInit or _useNewUi, so flags added in
-        // RunDialog stay set for later runs.
+        // Reset does not touch _dialogMode, _selectOnInit or _useNewUi. RunDialog clears the
+        // option flags it sets before setting them again, so later runs follow the options.
         this.Reset();
     }
     
@@ -184,11 +185,12 @@ public sealed class FolderPickerDialog : CommonDialog
             }
         }
         this._editHandle = IntPtr.Zero;
+        _dialogMode &= ~(BIF_BROWSEINCLUDEFILES | BIF_NEWDIALOGSTYLE | BIF_NONEWFOLDERBUTTON | BIF_EDITBOX);
         if (_includeFiles) _dialogMode |= BIF_BROWSEINCLUDEFILES;
         if (_newDialogStyle) _dialogMode |= BIF_NEWDIALOGSTYLE;
         if (!_showNewFolderButton) _dialogMode |= BIF_NONEWFOLDERBUTTON;
         if (_showEditBox) _dialogMode |= BIF_EDITBOX;
-        if (_useNewUi) _dialogMode |= BIF_BROWSEINCLUDEFILES;
+        if (_useNewUi) _dialogMode |= BIF_USENEWUI;
         if (Control.CheckForIllegalCrossThreadCalls && Application.OleRequired() != System.Threading.ApartmentState.STA)
         {
             throw new ThreadStateException("DebuggingModalDialog_STAThread Property Change Failed");

@@ -430,12 +430,12 @@ sealed class KeyValueFile
     }
 
     /// <summary>
-    /// Writes a header line built from s1 and the value's character count, then the value itself.
+    /// Writes a header line built from s1 and the value's byte count, then the value itself.
     /// Each line ends with LF.
     /// </summary>
     void writeLine (Stream file, string s1, string s2)
     {
-        string s3 = String.Format (s1, s2.Length);
+        string s3 = String.Format (s1, Encoding.Default.GetByteCount (s2));
         writeLine (file, s3);
         writeLine (file, s2);
     }

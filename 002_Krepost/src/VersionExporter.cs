@@ -128,6 +128,8 @@ public sealed partial class VersionExporter
     {
         this.verbose = updateLatest;
         optionCollector = new ExportFilter();
+        // Removed first, so a second call on this exporter does not register it twice.
+        this.RemoveLogListener(new EventHandler<VersionEventArgs>(this.ms_onDownloadCompleted));
         this.AddLogListener(new EventHandler<VersionEventArgs>(this.ms_onDownloadCompleted));
 
         if (fromVersion.HasValue)
@@ -533,7 +535,8 @@ public sealed partial class VersionExporter
     {
         ItemReference item = e.Item;
 
-        // Only changes flagged Rollback are recorded, and other item changes are ignored.
+        // Every project of the walk carries Deleted (ExportItems walks deleted items too), so the
+        // walk flags a deleted project with Rollback: only those are recorded.
         if ((e.Flags & VSSItem.PreLoadOptions.Rollback) == VSSItem.PreLoadOptions.Rollback)
         {
             this.deletedPaths.Add(item.Spec);

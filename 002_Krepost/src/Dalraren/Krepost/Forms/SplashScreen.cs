@@ -104,9 +104,10 @@ namespace Dalraren.Krepost.Forms
         
         #region Event Handlers
 
-        void Window_Loaded(object d, RoutedEventArgs e)
+        async void Window_Loaded(object d, RoutedEventArgs e)
         {
-            System.Threading.Thread.Sleep(3000);
+            // Waits without blocking the UI thread, so the storyboard keeps running meanwhile.
+            await System.Threading.Tasks.Task.Delay(3000);
             this.Dispatcher.Invoke(new Action(delegate
             {
                 // Collapsing the logo frees row 0, which both text blocks share, for the tagline.

@@ -229,8 +229,9 @@ namespace Dalraren.Krepost.Common.SourceSafe
                     }
                     else
                     {
-                        // Any exception from OnException is dropped, including the one it raises
-                        // when nobody subscribes, so the caller always gets null here.
+                        // A subscriber is told and the caller gets null. Any exception a subscriber
+                        // raises is dropped, but the one OnException raises when nobody subscribes
+                        // reaches the caller.
                         try
                         {
                             var messageArgs = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.UnknownError, new System.Exception(string.Format("Failed to open \"{0}\" from VSS ({1})", path, e.Message), e), this);
@@ -238,7 +239,8 @@ namespace Dalraren.Krepost.Common.SourceSafe
                         }
                         catch (Exception)
                         {
-
+                            if (Exception == null)
+                                throw;
                         }
                         return null;
                     }
@@ -329,6 +331,10 @@ namespace Dalraren.Krepost.Common.SourceSafe
             string owner_path3 = owner_path.Substring(index, owner_path2.TrimEnd(new char[] { '/' }).LastIndexOf("/")) + "/";
 
             var item = GetVSSItemByPath(owner_path3, VSSItem.PreLoadOptions.AsContained, null) as ItemReference;
+
+            // An owner that could not be opened (null) has nothing to list.
+            if (item == null)
+                throw new Exception("Couldn't find Source Safe item: " + path);
 
             // Only an exact Spec match is returned. Items of any other wrapper type are skipped.
             foreach (VSSItem ss in item.GetItems())

@@ -125,7 +125,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
       {
         if (ex.Message == StringDecoder.DecodeString(1907189911))
         {
-          Logger.Log(string.Format(StringDecoder.DecodeString(1907189880), (object) this.Spec, (object) this.VersionNumber));
+          Logger.Log(string.Format(StringDecoder.DecodeString(1907189880), (object) this.Spec, (object) Version));
           // Deleting first lets the placeholder replace any partial file left by the failed get.
           if (FileHelper.Exists(targetFile))
             FileHelper.Delete(targetFile);

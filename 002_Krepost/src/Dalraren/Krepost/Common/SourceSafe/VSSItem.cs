@@ -152,12 +152,14 @@ namespace Dalraren.Krepost.Common.SourceSafe
       return this.Type.GetHashCode() ^ this.Spec.GetHashCode() ^ this.Physical.GetHashCode() ^ this.CRC.GetHashCode();
     }
 
+    private static readonly Random random = new Random();
+
     /// <summary>
-    /// Four uppercase letters give 26^4 = 456,976 possible names.
+    /// Four uppercase letters give 26^4 = 456,976 possible names. One generator serves every call,
+    /// so items made in quick succession still get different names.
     /// </summary>
     public static string NewRandomPhysical()
     {
-      Random random = new Random();
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append(Convert.ToChar('A' + random.Next(26)));
       stringBuilder.Append(Convert.ToChar('A' + random.Next(26)));
