@@ -332,12 +332,9 @@ namespace Dalraren.Krepost.Common.SourceSafe
 
             var item = GetVSSItemByPath(owner_path3, VSSItem.PreLoadOptions.AsContained, null) as ItemReference;
 
-            // An owner that could not be opened (null) has nothing to list.
-            if (item == null)
-                throw new Exception("Couldn't find Source Safe item: " + path);
-
-            // Only an exact Spec match is returned. Items of any other wrapper type are skipped.
-            foreach (VSSItem ss in item.GetItems())
+            // Only an exact Spec match is returned. Items of any other wrapper type are skipped. An
+            // owner that could not be opened (null) has nothing to list, so the item is not found.
+            foreach (VSSItem ss in item == null ? new List<VSSItem>() : item.GetItems())
             {
                 if (ss is VSSFile && ss.Spec == path)
                 {
