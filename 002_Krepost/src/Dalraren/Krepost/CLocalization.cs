@@ -20,7 +20,7 @@ namespace Dalraren.Krepost
         public static string STR_Page10FormSubTitle = "Choose the srcsafe.ini of the database and give a SourceSafe user.";
         public static string STR_Page10NoFile = "The srcsafe.ini file was not found.";
         public static string STR_Page10PleaseWait = "Opening the database, please wait...";
-        public static string STR_Page10TitleCLSeedEXE = "Choose the srcsafe.ini of the SourceSafe database";
+        public static string STR_Page10TitleSrcSafeIni = "Choose the srcsafe.ini of the SourceSafe database";
         public static string STR_WizardPage10_VSSInitializeError = "The SourceSafe database could not be opened.";
     }
 

@@ -12,7 +12,7 @@ namespace Dalraren.Krepost.Forms
     public partial class WizardPage08 : UserControl, IWizardPage
     {
         private MainWindow _parent = null;
-        private FileInfo[] _DatAryFiles = null;
+        private FileInfo[] _packageFiles = null;
         public WizardPage08()
         {
             InitializeComponent();
@@ -47,11 +47,11 @@ namespace Dalraren.Krepost.Forms
             DirectoryInfo info = new DirectoryInfo(_parent.Job.GetOutputDirectory());
             // Only the top folder is searched for the CConstants.VSS_NAME_ARCHIVE pattern; the
             // list is kept for the delete button.
-            _DatAryFiles = info.GetFiles(CConstants.VSS_NAME_ARCHIVE);
+            _packageFiles = info.GetFiles(CConstants.VSS_NAME_ARCHIVE);
 
-            if (_DatAryFiles.Count() > 0)
+            if (_packageFiles.Count() > 0)
             {
-                this.countText.Text = _DatAryFiles.Count().ToString();
+                this.countText.Text = _packageFiles.Count().ToString();
             }
             else
             {
@@ -64,21 +64,21 @@ namespace Dalraren.Krepost.Forms
             _parent.NavigateTo(new WizardPage50());
         }
 
-        private void btnBack_ClickDisabled(object sender, RoutedEventArgs e)
+        private void skipButton_Click(object sender, RoutedEventArgs e)
         {
             _parent.NavigateTo(new WizardPage10());
         }
 
-        private void btnDatClean_Click(object sender, RoutedEventArgs e)
+        private void deleteButton_Click(object sender, RoutedEventArgs e)
         {
             MessageBoxResult result = MessageBox.Show(string.Format(CConstants.COMMON_BACKUP_DELETE
-                , _DatAryFiles.Count()),
+                , _packageFiles.Count()),
                 CLocalization.STR_Page09TDeleteCaption,
                 MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No);
 
             if (result == MessageBoxResult.Yes)
             {
-                foreach (FileInfo fi in _DatAryFiles)
+                foreach (FileInfo fi in _packageFiles)
                 {
                     fi.Delete();
                 }

@@ -34,11 +34,11 @@ namespace Dalraren.Krepost.Forms
 
             // Next is recomputed here because the TextChanged handlers skip that while _parent is
             // null.
-            LabelCheckNext();
+            UpdateButtonStates();
         }
 
         /// <summary>
-        /// Next is disabled on any failure and comes back only through LabelCheckNext, that is,
+        /// Next is disabled on any failure and comes back only through UpdateButtonStates, that is,
         /// after a field is edited.
         /// </summary>
         public void MoveNext()
@@ -54,15 +54,15 @@ namespace Dalraren.Krepost.Forms
             errorText.Text = string.Empty;
             progressText.Text = CLocalization.STR_Page10PleaseWait;
 
-            // The values go to the job in order path, passwordTextBox, confirmTextBox, each
+            // The values go to the job in order path, userTextBox, passwordTextBox, each
             // trimmed.
-            string _libvissXexe = filePathTextBox.Text.Trim();
-            string _libvissXuser = passwordTextBox.Text.Trim();
-            string _libvissXpass = confirmTextBox.Text.Trim();
+            string iniPath = filePathTextBox.Text.Trim();
+            string userName = userTextBox.Text.Trim();
+            string password = passwordTextBox.Text.Trim();
 
             try
             {
-                _parent.Job.Connect(_libvissXexe, _libvissXuser, _libvissXpass);
+                _parent.Job.Connect(iniPath, userName, password);
             }
             catch (Exception ex)
             {
@@ -80,43 +80,43 @@ namespace Dalraren.Krepost.Forms
             _parent.NavigateTo(new WizardPage20());
         }
 
-        private void txtCLSeedPath_TextChanged(object sender, TextChangedEventArgs e)
+        private void filePathTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            LabelCheckNext();
+            UpdateButtonStates();
 
             // The credential boxes open only once the path names an existing file, and focus moves
-            // to passwordTextBox each time that holds.
+            // to userTextBox each time that holds.
             if (AlphaFS_File.Exists(filePathTextBox.Text))
             {
+                userTextBox.IsEnabled = true;
                 passwordTextBox.IsEnabled = true;
-                confirmTextBox.IsEnabled = true;
 
-                passwordTextBox.Focus();
+                userTextBox.Focus();
             }
             else
             {
+                userTextBox.IsEnabled = false;
                 passwordTextBox.IsEnabled = false;
-                confirmTextBox.IsEnabled = false;
             }
         }
 
-        private void txtCLSeedUser_TextChanged(object sender, TextChangedEventArgs e)
+        private void userTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            LabelCheckNext();
+            UpdateButtonStates();
         }
 
-        private void txtCLSeedPass_TextChanged(object sender, TextChangedEventArgs e)
+        private void passwordTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            LabelCheckNext();
+            UpdateButtonStates();
         }
 
-        private void LabelCheckNext()
+        private void UpdateButtonStates()
         {
             // The TextChanged handlers can fire before Initialize assigns _parent.
             if (_parent == null) return;
 
-            // confirmTextBox may stay empty; only the path and passwordTextBox are required.
-            if (String.IsNullOrEmpty(filePathTextBox.Text) || String.IsNullOrEmpty(passwordTextBox.Text))
+            // passwordTextBox may stay empty; only the path and userTextBox are required.
+            if (String.IsNullOrEmpty(filePathTextBox.Text) || String.IsNullOrEmpty(userTextBox.Text))
             {
                 _parent.IsNextButtonEnabled = false;
                 resetButton.IsEnabled = false;
@@ -127,7 +127,7 @@ namespace Dalraren.Krepost.Forms
 
                 // The lower-cased comparison means any casing of CSSHelper.VSS_USER_ADMIN enables
                 // resetButton; clearing the path or the user disables it again.
-                if (passwordTextBox.Text.ToLower() == CSSHelper.VSS_USER_ADMIN)
+                if (userTextBox.Text.ToLower() == CSSHelper.VSS_USER_ADMIN)
                 {
                     resetButton.IsEnabled = true;
                 }
@@ -136,7 +136,7 @@ namespace Dalraren.Krepost.Forms
 
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog fbd = new OpenFileDialog();
+            OpenFileDialog dlg = new OpenFileDialog();
 
             string initialPath = string.Empty;
             if (String.IsNullOrEmpty(filePathTextBox.Text))
@@ -164,42 +164,42 @@ namespace Dalraren.Krepost.Forms
             // default.
             if (System.IO.Directory.Exists(initialPath))
             {
-                fbd.InitialDirectory = initialPath;
+                dlg.InitialDirectory = initialPath;
             }
-            fbd.Title = CLocalization.STR_Page10TitleCLSeedEXE;
+            dlg.Title = CLocalization.STR_Page10TitleSrcSafeIni;
 
-            fbd.Multiselect = false;
+            dlg.Multiselect = false;
 
-            fbd.Filter = CSSHelper.VSS_FILTER;
-            fbd.FilterIndex = 1;
-            fbd.CheckFileExists = true;
-            fbd.RestoreDirectory = true;
+            dlg.Filter = CSSHelper.VSS_FILTER;
+            dlg.FilterIndex = 1;
+            dlg.CheckFileExists = true;
+            dlg.RestoreDirectory = true;
 
-            bool? userClickedOK = fbd.ShowDialog();
+            bool? userClickedOK = dlg.ShowDialog();
             if (userClickedOK == true)
             {
-                filePathTextBox.Text = fbd.FileName;
+                filePathTextBox.Text = dlg.FileName;
             }
         }
 
         private void btnClearSRCSAFE_Click(object sender, RoutedEventArgs e)
         {
-            FileInfo ii = new FileInfo(filePathTextBox.Text);
+            FileInfo iniFile = new FileInfo(filePathTextBox.Text);
             // The file removed is CSSHelper.VSS_SRCSAFE_INIFILE in the same folder as the chosen
             // file.
-            FileInfo ii2 = new FileInfo(System.IO.Path.Combine(ii.Directory.FullName, CSSHelper.VSS_SRCSAFE_INIFILE));
+            FileInfo adminIniFile = new FileInfo(System.IO.Path.Combine(iniFile.Directory.FullName, CSSHelper.VSS_SRCSAFE_INIFILE));
 
             // If it is absent the button does nothing and shows no message.
-            if (ii2.Exists)
+            if (adminIniFile.Exists)
             {
-                Logger.DeleteFile(ii2.FullName);
+                Logger.DeleteFile(adminIniFile.FullName);
 
-                MessageBox.Show (CSSHelper.VSS_SRCSAFE_DELETED + ii2.FullName
+                MessageBox.Show (CSSHelper.VSS_SRCSAFE_DELETED + adminIniFile.FullName
                     , CSSHelper.VSS_SRCSAFE_VALIDATE
                     , MessageBoxButton.OK, MessageBoxImage.Information);
 
-                confirmTextBox.Text = string.Empty;
-                LabelCheckNext();
+                passwordTextBox.Text = string.Empty;
+                UpdateButtonStates();
             }
         }
     }

@@ -29,7 +29,7 @@ namespace Dalraren.Krepost.Forms
             // Registered on the page itself, so Expanded events bubbling up from every
             // TreeViewItem, at any depth, arrive here.
             AddHandler(TreeViewItem.ExpandedEvent, new RoutedEventHandler(this._ProjectTreeNodeExpand));
-            AddHandler(CheckBox.CheckedEvent, new RoutedEventHandler(this._visibilityCheckBox_Checked));
+            AddHandler(CheckBox.CheckedEvent, new RoutedEventHandler(this._TreeCheckBox_Checked));
         }
 
         #region IWizardPage Members
@@ -92,21 +92,21 @@ namespace Dalraren.Krepost.Forms
 
         #endregion
 
-        void _ProjectTreeNodeExpand(Object sendingTree, RoutedEventArgs e)
+        void _ProjectTreeNodeExpand(Object sender, RoutedEventArgs e)
         {
             this.Cursor = Cursors.Wait;
             try
             {
-                TreeViewItem selectedTag = (TreeViewItem)e.OriginalSource;
-                CheckableTreeNode newItem = selectedTag.DataContext as CheckableTreeNode;
+                TreeViewItem expandedItem = (TreeViewItem)e.OriginalSource;
+                CheckableTreeNode expandedNode = expandedItem.DataContext as CheckableTreeNode;
                 // IsSelected marks a node whose children have already been loaded (it is set once
                 // the fill has run), so each project is fetched only on its first expansion.
-                if (newItem != null && newItem.IsSelected == false)
+                if (expandedNode != null && expandedNode.IsSelected == false)
                 {
                     // This removes the "Loading..." placeholder before the real children are
                     // added.
-                    newItem.Children.Clear();
-                    _FillChildNodes(newItem);
+                    expandedNode.Children.Clear();
+                    _FillChildNodes(expandedNode);
                 }
             }
             finally
@@ -115,7 +115,7 @@ namespace Dalraren.Krepost.Forms
             }
         }
 
-        void _visibilityCheckBox_Checked(object sendingTree, RoutedEventArgs e)
+        void _TreeCheckBox_Checked(object sender, RoutedEventArgs e)
         {
             try
             {

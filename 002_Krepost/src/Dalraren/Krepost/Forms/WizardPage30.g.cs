@@ -19,7 +19,7 @@ namespace Dalraren.Krepost.Forms {
     /// </summary>
     public sealed partial class WizardPage30 : System.Windows.Controls.UserControl, IWizardPage {
         
-        private MainWindow Ciac;
+        private MainWindow mainWindow;
         
         public WizardPage30() {
             this.InitializeComponent();
@@ -29,14 +29,14 @@ namespace Dalraren.Krepost.Forms {
         /// MoveNext
         /// </summary>
         public void MoveNext() {
-            System.Collections.Generic.List<String> inclExt = new System.Collections.Generic.List<String>();
+            System.Collections.Generic.List<String> excludedExtensions = new System.Collections.Generic.List<String>();
             try {
                 string exclExtText = this.TxtExcludePatterns.Text;
                 if (exclExtText.Trim().Length > 0) {
                     string[] exclExts = exclExtText.Trim().Split(new char[] {
                                 ';'});
                     for (int i = 0; (i < exclExts.Length); i = (i + 1)) {
-                        inclExt.Add(exclExts[i].TrimEnd(new char[] {
+                        excludedExtensions.Add(exclExts[i].TrimEnd(new char[] {
                                     '.'}));
                     }
                 }
@@ -46,17 +46,13 @@ namespace Dalraren.Krepost.Forms {
                 this.LblErrorDetail.Text = "";
                 return;
             }
-            this.Ciac.Job.includedPaths = inclExt;
-            long startRevision = 0;
-            long endRevision = 0;
+            this.mainWindow.Job.includedPaths = excludedExtensions;
             try {
                 if ((this.ChkLimitStartRevision.IsChecked == true)) {
-                    startRevision = System.Int64.Parse(this.TxtStartRevision.Text);
-                    this.Ciac.Job.fromVersion = startRevision;
+                    this.mainWindow.Job.fromVersion = System.Int64.Parse(this.TxtStartRevision.Text);
                 }
                 if ((this.ChkLimitEndRevision.IsChecked == true)) {
-                    endRevision = System.Int64.Parse(this.TxtEndRevision.Text);
-                    this.Ciac.Job.toVersion = endRevision;
+                    this.mainWindow.Job.toVersion = System.Int64.Parse(this.TxtEndRevision.Text);
                 }
             }
             catch (System.Exception exc) {
@@ -64,26 +60,26 @@ namespace Dalraren.Krepost.Forms {
                 this.LblErrorDetail.Text = "";
                 return;
             }
-            this.Ciac.Job.expandArchives = (this.ChkAllowOverwrite.IsChecked == true);
-            this.Ciac.Job.isBusy = (this.ChkPreserveTimes.IsChecked == true);
+            this.mainWindow.Job.expandArchives = (this.ChkAllowOverwrite.IsChecked == true);
+            this.mainWindow.Job.isBusy = (this.ChkPreserveTimes.IsChecked == true);
             if ((this.RbRetain5Days.IsChecked == true)) {
-                this.Ciac.Job.retryCount = 5;
+                this.mainWindow.Job.retryCount = 5;
             }
             else if ((this.RbRetain15Days.IsChecked == true)) {
-                this.Ciac.Job.retryCount = 15;
+                this.mainWindow.Job.retryCount = 15;
             }
             else if ((this.RbRetain30Days.IsChecked == true)) {
-                this.Ciac.Job.retryCount = 30;
+                this.mainWindow.Job.retryCount = 30;
             }
             else {
                 throw new System.Exception("Unknown charge code identification mode");
             }
             try {
                 if ((this.ChkFilterByDate.IsChecked == true)) {
-                    this.Ciac.Job.sinceDate = this.DpFromDate.SelectedDate.Value;
+                    this.mainWindow.Job.sinceDate = this.DpFromDate.SelectedDate.Value;
                 }
                 if ((this.ChkFilterBySize.IsChecked == true)) {
-                    this.Ciac.Job.maxFileSize = System.Int32.Parse(this.TxtMaxSizeMb.Text);
+                    this.mainWindow.Job.maxFileSize = System.Int32.Parse(this.TxtMaxSizeMb.Text);
                 }
             }
             catch (System.Exception exc) {
@@ -91,17 +87,17 @@ namespace Dalraren.Krepost.Forms {
                 this.LblErrorDetail.Text = "";
                 return;
             }
-            this.Ciac.NavigateTo(new WizardPage40());
+            this.mainWindow.NavigateTo(new WizardPage40());
         }
         
-        public void Initialize(MainWindow ciac) {
-            this.Ciac = ciac;
-            this.Ciac.FormTitle = "Création des fichiers de conditionnement";
-            this.Ciac.FormSubTitle = "Spécifiez les critères d\'exclusion que vous souhaitez appliquer.";
-            this.Ciac.IsBackButtonEnabled = false;
-            this.Ciac.IsNextButtonEnabled = true;
-            this.Ciac.IsCancelButtonEnabled = true;
-            this.Ciac.FormStatusMessage = System.String.Empty;
+        public void Initialize(MainWindow mainWindow) {
+            this.mainWindow = mainWindow;
+            this.mainWindow.FormTitle = "Création des fichiers de conditionnement";
+            this.mainWindow.FormSubTitle = "Spécifiez les critères d\'exclusion que vous souhaitez appliquer.";
+            this.mainWindow.IsBackButtonEnabled = false;
+            this.mainWindow.IsNextButtonEnabled = true;
+            this.mainWindow.IsCancelButtonEnabled = true;
+            this.mainWindow.FormStatusMessage = System.String.Empty;
         }
         
         private void ChkLimitStartRevision_Checked(object sender, System.Windows.RoutedEventArgs e) {

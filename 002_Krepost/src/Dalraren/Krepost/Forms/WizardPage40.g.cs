@@ -18,7 +18,7 @@ namespace Dalraren.Krepost.Forms {
     /// </summary>
     public sealed partial class WizardPage40 : System.Windows.Controls.UserControl, IWizardPage {
         
-        private MainWindow Ciac;
+        private MainWindow mainWindow;
         
         public WizardPage40() {
             this.InitializeComponent();
@@ -28,26 +28,25 @@ namespace Dalraren.Krepost.Forms {
         /// MoveNext
         /// </summary>
         public void MoveNext() {
-            this.Ciac.Job.RemoveCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Engine_Event));
-            this.Ciac.Job.RemoveCompletedListener(new System.EventHandler<System.EventArgs>(this.Engine_Done));
-            this.Ciac.NavigateTo(new WizardPage08());
+            this.mainWindow.Job.RemoveCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Engine_Event));
+            this.mainWindow.Job.RemoveCompletedListener(new System.EventHandler<System.EventArgs>(this.Engine_Done));
+            this.mainWindow.NavigateTo(new WizardPage08());
         }
         
-        public void Initialize(MainWindow ciac) {
-            this.Ciac = ciac;
-            this.Ciac.FormTitle = "Création du jeu de fichiers";
-            this.Ciac.FormSubTitle = "Exécution en cours";
-            this.Ciac.IsBackButtonEnabled = false;
-            this.Ciac.IsNextButtonEnabled = false;
-            this.Ciac.IsCancelButtonEnabled = true;
-            this.Ciac.FormStatusMessage = System.String.Empty;
-            this.Ciac.Job.outputArchive.Reset();
-            this.Ciac.Job.AddCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Engine_Event));
-            this.Ciac.Job.AddCompletedListener(new System.EventHandler<System.EventArgs>(this.Engine_Done));
-            System.Threading.ThreadStart Ts = new System.Threading.ThreadStart(this.Ciac.Job.ExportVersions);
-            System.Threading.Thread T = new System.Threading.Thread(Ts);
-            T.IsBackground = true;
-            T.Start();
+        public void Initialize(MainWindow mainWindow) {
+            this.mainWindow = mainWindow;
+            this.mainWindow.FormTitle = "Création du jeu de fichiers";
+            this.mainWindow.FormSubTitle = "Exécution en cours";
+            this.mainWindow.IsBackButtonEnabled = false;
+            this.mainWindow.IsNextButtonEnabled = false;
+            this.mainWindow.IsCancelButtonEnabled = true;
+            this.mainWindow.FormStatusMessage = System.String.Empty;
+            this.mainWindow.Job.outputArchive.Reset();
+            this.mainWindow.Job.AddCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Engine_Event));
+            this.mainWindow.Job.AddCompletedListener(new System.EventHandler<System.EventArgs>(this.Engine_Done));
+            System.Threading.Thread exportThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.mainWindow.Job.ExportVersions));
+            exportThread.IsBackground = true;
+            exportThread.Start();
             this.LogScroller.ScrollToEnd();
         }
         
@@ -56,12 +55,12 @@ namespace Dalraren.Krepost.Forms {
         }
         
         private void SetDoneValue(bool isDone) {
-            this.Ciac.IsNextButtonEnabled = isDone;
+            this.mainWindow.IsNextButtonEnabled = isDone;
         }
         
         private void Engine_Event(object sender, ProgressEventArgs e) {
-            lock (this.Ciac.Job.outputArchive) {
-                this.Ciac.Job.outputArchive.PatchWith(e.Message);
+            lock (this.mainWindow.Job.outputArchive) {
+                this.mainWindow.Job.outputArchive.PatchWith(e.Message);
             }
             this.SafeUpdateUI(this.LblProgressLine);
         }
@@ -73,7 +72,7 @@ namespace Dalraren.Krepost.Forms {
                 return;
             }
             try {
-                textBlock.Text = this.Ciac.Job.outputArchive.GetLastMessage();
+                textBlock.Text = this.mainWindow.Job.outputArchive.GetLastMessage();
             }
             catch (System.Exception) {
             }

@@ -20,7 +20,7 @@ namespace Dalraren.Krepost.Forms {
     /// </summary>
     public sealed partial class WizardPage50 : System.Windows.Controls.UserControl, IWizardPage {
         
-        private MainWindow Ciac;
+        private MainWindow mainWindow;
         
         public WizardPage50() {
             this.InitializeComponent();
@@ -30,23 +30,23 @@ namespace Dalraren.Krepost.Forms {
         /// MoveNext
         /// </summary>
         public void MoveNext() {
-            if ((Alphaleonis.Win32.Filesystem.File.Exists(this.TxtSourcePath.Text) == false)) {
+            if ((Alphaleonis.Win32.Filesystem.File.Exists(this.TxtSvnClientPath.Text) == false)) {
                 this.LblPathError.Text = "Executable Subversion non trouvé à l\'emplacement spécifié";
                 return;
             }
-            if (this.TxtSourcePath.Text.StartsWith(@"C:\Program Files")) {
+            if (this.TxtSvnClientPath.Text.StartsWith(@"C:\Program Files")) {
                 this.LblPathError.Text = "Les chemins d\'accès des exécutables ne peuvent pas débuter par \"C:\\Program Files\"";
                 return;
             }
             this.LblPathError.Text = "";
             this.LblStatus.Text = "Configurer Subversion";
-            string sourcePath = this.TxtSourcePath.Text.Trim();
-            string label = this.TxtLabel.Text.Trim();
-            string note = this.TxtNote.Text.Trim();
-            this.Ciac.Job.isActive = this.ChkOpenAfter.IsChecked.Value;
-            this.Ciac.Job.targetPath = Alphaleonis.Win32.Filesystem.Path.Combine(this.Ciac.Job.GetOutputDirectory(), "ciacgui17951").Trim();
+            string svnClientPath = this.TxtSvnClientPath.Text.Trim();
+            string repositoryUrl = this.TxtRepositoryUrl.Text.Trim();
+            string userName = this.TxtUserName.Text.Trim();
+            this.mainWindow.Job.isActive = this.ChkOpenAfter.IsChecked.Value;
+            this.mainWindow.Job.targetPath = Alphaleonis.Win32.Filesystem.Path.Combine(this.mainWindow.Job.GetOutputDirectory(), "ciacgui17951").Trim();
             try {
-                this.Ciac.Job.ConfigureLabelJob(sourcePath, label, note, this.Ciac.Job.targetPath);
+                this.mainWindow.Job.ConfigureLabelJob(svnClientPath, repositoryUrl, userName, this.mainWindow.Job.targetPath);
             }
             catch (System.Exception exc) {
                 this.LblPathError.Text = "Erreur lors de la configuration du client Subversion";
@@ -54,64 +54,64 @@ namespace Dalraren.Krepost.Forms {
                 System.Windows.MessageBox.Show(exc.Message);
                 return;
             }
-            this.Ciac.NavigateTo(new WizardPage60());
+            this.mainWindow.NavigateTo(new WizardPage60());
         }
         
-        public void Initialize(MainWindow ciac) {
-            this.Ciac = ciac;
-            this.Ciac.FormTitle = "Configuration de Subversion";
-            this.Ciac.FormSubTitle = "Assurez-vous que Subversion fonctionne avant de continuer.";
-            this.Ciac.IsBackButtonEnabled = true;
-            this.Ciac.IsNextButtonEnabled = true;
-            this.Ciac.IsCancelButtonEnabled = true;
-            this.Ciac.FormStatusMessage = "Spécifiez les principaux paramètres de fonctionnement.";
-            this.TxtWorkingFolder.Text = this.Ciac.Job.GetOutputDirectory();
+        public void Initialize(MainWindow mainWindow) {
+            this.mainWindow = mainWindow;
+            this.mainWindow.FormTitle = "Configuration de Subversion";
+            this.mainWindow.FormSubTitle = "Assurez-vous que Subversion fonctionne avant de continuer.";
+            this.mainWindow.IsBackButtonEnabled = true;
+            this.mainWindow.IsNextButtonEnabled = true;
+            this.mainWindow.IsCancelButtonEnabled = true;
+            this.mainWindow.FormStatusMessage = "Spécifiez les principaux paramètres de fonctionnement.";
+            this.TxtWorkingFolder.Text = this.mainWindow.Job.GetOutputDirectory();
             this.BtnBrowse.Focus();
             this.LblStatus.Text = System.String.Empty;
             this.LblPathError.Text = System.String.Empty;
             this.UpdateFormStatus();
         }
         
-        private void TxtSourcePath_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
+        private void TxtSvnClientPath_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
             this.UpdateFormStatus();
-            if (Alphaleonis.Win32.Filesystem.File.Exists(this.TxtSourcePath.Text)) {
-                this.TxtLabel.IsEnabled = true;
-                this.TxtNote.IsEnabled = true;
-                this.TxtLabel.Focus();
+            if (Alphaleonis.Win32.Filesystem.File.Exists(this.TxtSvnClientPath.Text)) {
+                this.TxtRepositoryUrl.IsEnabled = true;
+                this.TxtUserName.IsEnabled = true;
+                this.TxtRepositoryUrl.Focus();
                 return;
             }
-            this.TxtLabel.IsEnabled = false;
-            this.TxtNote.IsEnabled = false;
+            this.TxtRepositoryUrl.IsEnabled = false;
+            this.TxtUserName.IsEnabled = false;
         }
         
-        private void TxtLabel_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
+        private void TxtRepositoryUrl_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
             this.UpdateFormStatus();
         }
         
-        private void TxtNote_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
+        private void TxtUserName_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
             this.UpdateFormStatus();
         }
         
         private void UpdateFormStatus() {
-            if ((this.Ciac == null)) {
+            if ((this.mainWindow == null)) {
                 return;
             }
-            if ((System.String.IsNullOrEmpty(this.TxtSourcePath.Text) 
-                        || (System.String.IsNullOrEmpty(this.TxtLabel.Text) == true))) {
-                this.Ciac.IsNextButtonEnabled = false;
+            if ((System.String.IsNullOrEmpty(this.TxtSvnClientPath.Text) 
+                        || (System.String.IsNullOrEmpty(this.TxtRepositoryUrl.Text) == true))) {
+                this.mainWindow.IsNextButtonEnabled = false;
                 return;
             }
-            this.Ciac.IsNextButtonEnabled = true;
+            this.mainWindow.IsNextButtonEnabled = true;
         }
         
         private void BtnBrowse_Click(object sender, System.Windows.RoutedEventArgs e) {
             @Microsoft.Win32.OpenFileDialog dlg = new @Microsoft.Win32.OpenFileDialog();
             string initialDirectory;
-            if (System.String.IsNullOrEmpty(this.TxtSourcePath.Text)) {
+            if (System.String.IsNullOrEmpty(this.TxtSvnClientPath.Text)) {
                 initialDirectory = System.Reflection.Assembly.GetExecutingAssembly().Location;
             }
             else {
-                initialDirectory = this.TxtSourcePath.Text;
+                initialDirectory = this.TxtSvnClientPath.Text;
             }
             int lastSeparator = initialDirectory.LastIndexOf(@"\");
             if (lastSeparator >= 0) {
@@ -128,7 +128,7 @@ namespace Dalraren.Krepost.Forms {
             // Process open file dialog box results
             if (((result == true) 
                         && (result.HasValue == true))) {
-                this.TxtSourcePath.Text = dlg.FileName;
+                this.TxtSvnClientPath.Text = dlg.FileName;
             }
         }
     }

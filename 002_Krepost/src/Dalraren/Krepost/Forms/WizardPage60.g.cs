@@ -21,9 +21,9 @@ namespace Dalraren.Krepost.Forms {
     /// </summary>
     public sealed partial class WizardPage60 : System.Windows.Controls.UserControl, IWizardPage {
         
-        private MainWindow Ciac;
+        private MainWindow mainWindow;
         
-        private CheckableTreeNode mCurrentItem;
+        private CheckableTreeNode mRootItem;
         
         private System.Collections.Generic.List<CheckableTreeNode> mStaticRootList;
         
@@ -41,28 +41,27 @@ namespace Dalraren.Krepost.Forms {
                 this.LblSelectionHint.Text = "Sélectionnez un répertoire.";
                 return;
             }
-            string repositoryUri = selectedItem.Path;
-            this.Ciac.Job.SetLabelName(repositoryUri);
-            this.Ciac.NavigateTo(new WizardPage70());
+            this.mainWindow.Job.SetLabelName(selectedItem.Path);
+            this.mainWindow.NavigateTo(new WizardPage70());
         }
         
-        public void Initialize(MainWindow ciac) {
-            this.Ciac = ciac;
-            this.Ciac.FormTitle = "Sélectionner le module de travail";
-            this.Ciac.FormSubTitle = "Choisissez le répertoire Subversion qui contient les fichiers sur lesquels vous devez travailler.";
-            this.Ciac.IsBackButtonEnabled = false;
-            this.Ciac.IsNextButtonEnabled = true;
-            this.Ciac.IsCancelButtonEnabled = true;
-            this.Ciac.FormStatusMessage = System.String.Empty;
+        public void Initialize(MainWindow mainWindow) {
+            this.mainWindow = mainWindow;
+            this.mainWindow.FormTitle = "Sélectionner le module de travail";
+            this.mainWindow.FormSubTitle = "Choisissez le répertoire Subversion qui contient les fichiers sur lesquels vous devez travailler.";
+            this.mainWindow.IsBackButtonEnabled = false;
+            this.mainWindow.IsNextButtonEnabled = true;
+            this.mainWindow.IsCancelButtonEnabled = true;
+            this.mainWindow.FormStatusMessage = System.String.Empty;
             this.LblError.Text = System.String.Empty;
             this.LblSelectionHint.Text = System.String.Empty;
             if (((this.mStaticRootList == null) 
-                        || (this.mCurrentItem == null))) {
-                this.mCurrentItem = this.CreateCheckableTreeNode("(racine)", System.String.Empty, true);
-                this.mCurrentItem.IsChecked = true;
-                this.mCurrentItem.InitializeHierarchy();
+                        || (this.mRootItem == null))) {
+                this.mRootItem = this.CreateCheckableTreeNode("(racine)", System.String.Empty, true);
+                this.mRootItem.IsChecked = true;
+                this.mRootItem.InitializeHierarchy();
                 this.mStaticRootList = new System.Collections.Generic.List<CheckableTreeNode>(new CheckableTreeNode[] {
-                            this.mCurrentItem});
+                            this.mRootItem});
             }
             this.TreeFolders.ItemsSource = this.mStaticRootList;
             this.TreeFolders.Focus();
@@ -85,8 +84,8 @@ namespace Dalraren.Krepost.Forms {
             }
         }
         
-        private CheckableTreeNode CreateCheckableTreeNode(string name, string relativeSourceSafePath, bool dummyChild) {
-            CheckableTreeNode item = new CheckableTreeNode(name, relativeSourceSafePath);
+        private CheckableTreeNode CreateCheckableTreeNode(string name, string relativePath, bool dummyChild) {
+            CheckableTreeNode item = new CheckableTreeNode(name, relativePath);
             if (dummyChild) {
                 item.AddChild(new CheckableTreeNode("(XXX-dummy)"));
             }
@@ -109,12 +108,12 @@ namespace Dalraren.Krepost.Forms {
              * Populate tree at user's request.
              */
         private void RebuildSvnStructure(CheckableTreeNode fromItem) {
-            string relativeSourceSafePath = fromItem.Path;
-            System.Collections.ObjectModel.Collection<SharpSvn.SvnListEventArgs> entries = this.Ciac.Job.Job.SvnList(relativeSourceSafePath);
+            string relativePath = fromItem.Path;
+            System.Collections.ObjectModel.Collection<SharpSvn.SvnListEventArgs> entries = this.mainWindow.Job.Job.SvnList(relativePath);
             foreach (SharpSvn.SvnListEventArgs entry in entries) {
                 string partialName = entry.EntryUri.ToString();
-                if (partialName.StartsWith(this.Ciac.Job.Job.StubSourceSafeRepository.ToString(), System.StringComparison.InvariantCultureIgnoreCase)) {
-                    partialName = partialName.Substring(this.Ciac.Job.Job.StubSourceSafeRepository.ToString().Length);
+                if (partialName.StartsWith(this.mainWindow.Job.Job.StubSourceSafeRepository.ToString(), System.StringComparison.InvariantCultureIgnoreCase)) {
+                    partialName = partialName.Substring(this.mainWindow.Job.Job.StubSourceSafeRepository.ToString().Length);
                 }
                 CheckableTreeNode item = this.CreateCheckableTreeNode(entry.Name, partialName, (entry.Entry.NodeKind == SharpSvn.SvnNodeKind.Directory));
                 fromItem.AddChild(item);

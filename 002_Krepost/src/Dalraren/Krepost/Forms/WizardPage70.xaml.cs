@@ -40,12 +40,11 @@ namespace Dalraren.Krepost.Forms {
             // Both handlers are attached before the thread starts so no early event is missed.
             mainWindow.Job.AddCheckoutCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Job_MessagesChanged));
             mainWindow.Job.AddCheckoutCompletedListener(new System.EventHandler<System.EventArgs>(this.Job_Finished));
-            System.Threading.ThreadStart installThreadStart = new System.Threading.ThreadStart(mainWindow.Job.ExportLabels);
-            System.Threading.Thread installThread = new System.Threading.Thread(installThreadStart);
+            System.Threading.Thread importThread = new System.Threading.Thread(new System.Threading.ThreadStart(mainWindow.Job.ExportLabels));
             // A background thread does not keep the process alive, so Cancel can shut down
             // mid-export.
-            installThread.IsBackground = true;
-            installThread.Start();
+            importThread.IsBackground = true;
+            importThread.Start();
             this.ContentScroller.ScrollToEnd();
         }
 
