@@ -23,7 +23,7 @@ public sealed class ArchiveWriter
         this.lastMessage = string.Empty;
     }
 
-    public void PatchWith(string message)
+    public void Append(string message)
     {
         this.lastMessage = message;
         File.AppendAllText(this.path, message + Environment.NewLine);

@@ -72,7 +72,7 @@ public static class ChangeMerger
     /// files name the package and entry that hold each version; labels give a "директория" set
     /// over the labelled paths, named by the group's first label.
     /// </summary>
-    public static List<ChangeSet> MergeFilesByDate(List<ChangeGroup> groups)
+    public static List<ChangeSet> CreateChangeSets(List<ChangeGroup> groups)
     {
         List<ChangeSet> sets = new List<ChangeSet>();
         foreach (ChangeGroup group in groups)
@@ -94,7 +94,7 @@ public static class ChangeMerger
                     continue;
                 }
                 VSSItem file = version.version.VSSItem;
-                KrepostPackageContents.Package package = (KrepostPackageContents.Package)file.object1;
+                KrepostPackageContents.Package package = (KrepostPackageContents.Package)file.Package;
                 set.changeFiles.Add(new ChangeFile(change.Spec, Path.GetFileName(package.ZipFileName),
                     VSSItem.SpecToZipFilePath(file.Spec, version.version.VersionNumber, file.Physical), change.TargetFilePath));
             }
@@ -107,7 +107,7 @@ public static class ChangeMerger
     /// Writes the change sets, in order, into changeset-00000.xml, changeset-00001.xml and so on
     /// in directory, so that reading the files in name order gives them back in the same order.
     /// </summary>
-    public static void MergeFilesByDate(List<ChangeSet> sets, string directory, Action<string> onFileWritten)
+    public static void WriteChangeSetFiles(List<ChangeSet> sets, string directory, Action<string> onFileWritten)
     {
         for (int i = 0; i * ChangeSetsPerFile < sets.Count; i++)
         {

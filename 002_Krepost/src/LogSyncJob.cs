@@ -14,10 +14,10 @@ using SharpSvn;
 
 public sealed class LogSyncJob
 {
-    string repositoryUrl;
+    string svnClientPath;
     VssExporter exporter;
-    string username;
-    string password;
+    string repositoryUrl;
+    string userName;
     public static bool RecreateWorkingCopy;
     string packageDirectory;
     EventHandler<ProgressEventArgs> logHandler;
@@ -25,18 +25,18 @@ public sealed class LogSyncJob
     /// <summary>
     /// LogSyncJob constructor
     /// </summary>
+    /// <param name="svnClientPath">Path of the svn client</param>
     /// <param name="repositoryUrl">Repository URL</param>
-    /// <param name="username">Repository username</param>
-    /// <param name="password">Repository password</param>
+    /// <param name="userName">Repository username</param>
     /// <param name="packageDirectory">Directory holding the packages and changeset files</param>
     /// <param name="exporter">Exporter whose settings are used</param>
-    public LogSyncJob(string repositoryUrl, string username, string password, string packageDirectory, VssExporter exporter)
+    public LogSyncJob(string svnClientPath, string repositoryUrl, string userName, string packageDirectory, VssExporter exporter)
     {
         this.packageDirectory = packageDirectory;
-        this.repositoryUrl = repositoryUrl;
+        this.svnClientPath = svnClientPath;
         this.exporter = exporter;
-        this.username = username;
-        this.password = password;
+        this.repositoryUrl = repositoryUrl;
+        this.userName = userName;
     }
 
 
@@ -54,17 +54,17 @@ public sealed class LogSyncJob
         foreach( FileInfo f in files )
         {
             this.SendMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, "Reading " + f.Name, this));
-            PackageReader zr = new PackageReader(f.Name,f.DirectoryName);
-            string xmlContents = zr.DecompressFile("contents.xml");
+            PackageReader reader = new PackageReader(f.Name,f.DirectoryName);
+            string manifest = reader.DecompressFile("contents.xml");
 
-            KrepostPackageContents kpc = KrepostPackageContents.FromXml(xmlContents);
+            KrepostPackageContents contents = KrepostPackageContents.FromXml(manifest);
 
             if ( !exporter.isActive )
             {
-                kpc.Labels.Clear();
+                contents.Labels.Clear();
             }
 
-            kpc.ReadChanges(individualChangeSets, exporter.isActive);
+            contents.ReadChanges(individualChangeSets, exporter.isActive);
         }
 
         this.SendMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, string.Format("Read {0} changesets from packages...", individualChangeSets.Count), this));
@@ -83,9 +83,9 @@ public sealed class LogSyncJob
         this.SendMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, string.Format("Resultant number of unique changesets is {0}...", individualChangeSets.Count), this));
 
         // Group sets by the timespan/size setting.
-        List<ChangeGroup> groups = ChangeMerger.MergeFilesByTimespan(individualChangeSets, VssExporter.GetInstance().retryCount);
+        List<ChangeGroup> groups = ChangeMerger.MergeFilesByTimespan(individualChangeSets, VssExporter.GetInstance().mergeWindowDays);
 
-        List<ChangeSet> sets = ChangeMerger.MergeFilesByDate(groups);
+        List<ChangeSet> sets = ChangeMerger.CreateChangeSets(groups);
 
         this.SendMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, "There will be " + sets.Count + " changesets created...", this));
         this.SendMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, "Writing changesets file...", this));
@@ -93,14 +93,14 @@ public sealed class LogSyncJob
         // Save each of these, in order, to a directory
         exporter.DeleteOldFiles();
 
-        ChangeMerger.MergeFilesByDate(sets, packageDirectory, OnChangeSetFileWritten);
+        ChangeMerger.WriteChangeSetFiles(sets, packageDirectory, OnChangeSetFileWritten);
     }
 
     public void RunSyncJob(string repositoryPath, string workingCopyPath)
     {
         this.SendMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, "Preparing working copy...", this));
 
-        SvnWorkingCopy workingCopy = new SvnWorkingCopy(repositoryUrl, username, password, repositoryPath, workingCopyPath);
+        SvnWorkingCopy workingCopy = new SvnWorkingCopy(svnClientPath, repositoryUrl, userName, repositoryPath, workingCopyPath);
 
         workingCopy.AddNotificationHandler(new EventHandler<ProgressEventArgs>(this.HandleMessage));
 

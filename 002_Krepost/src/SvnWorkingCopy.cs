@@ -15,22 +15,22 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
     private const int AccessDeniedError = 720005;
 
     private Int64 _revision;
-    private EventHandler<ProgressEventArgs> _eventInitLog;
+    private EventHandler<ProgressEventArgs> _notificationHandler;
 
     public string RepositoryUrl;
     public readonly string WorkingCopyRoot;
 
     public UpdateMode Mode = UpdateMode.None;
     public List<string> FullDepthPaths = new List<string>();
-    private List<string> updatedFiles = new List<string>();
+    private List<string> shallowPaths = new List<string>();
 
-    public SvnWorkingCopy(string s, string t, string c, string path, string adjust)
-        : base(s, t, c)
+    public SvnWorkingCopy(string svnClientPath, string repositoryUrl, string userName, string repositoryPath, string workingCopyPath)
+        : base(svnClientPath, repositoryUrl, userName)
     {
         // The root always ends in exactly one backslash. This keeps the prefix test and Substring
         // in CheckOutPath aligned; for example, "C:\wc\\" becomes "C:\wc\".
-        WorkingCopyRoot = adjust.TrimEnd(@"\".ToCharArray()) + @"\";
-        RepositoryUrl = ChangeMerger.CombineUri(this.path, path);
+        WorkingCopyRoot = workingCopyPath.TrimEnd(@"\".ToCharArray()) + @"\";
+        RepositoryUrl = ChangeMerger.CombineUri(this.repositoryRootUrl, repositoryPath);
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
         var absolutepath = Path.Combine(WorkingCopyRoot, path);
         if (depth == SvnDepth.Children || depth == SvnDepth.Empty || depth == SvnDepth.Files)
         {
-            if (updatedFiles.Contains(absolutepath))
+            if (shallowPaths.Contains(absolutepath))
             {
                 return;
             }
@@ -135,19 +135,19 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
             }
             else
             {
-                updatedFiles.Add(absolutepath);
+                shallowPaths.Add(absolutepath);
             }
         }
     }
     /// <summary>
-    /// Only e.action is forwarded, always at Info level with this as the source. Without handlers,
+    /// Only e.Message is forwarded, always at Info level with this as the source. Without handlers,
     /// nothing happens.
     /// </summary>
     public void RaiseNotification(object sender, ProgressEventArgs e)
     {
-        if (_eventInitLog != null)
+        if (_notificationHandler != null)
         {
-            _eventInitLog(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, e.Message, this));
+            _notificationHandler(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, e.Message, this));
         }
     }
     /// <summary>
@@ -156,25 +156,25 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
     /// </summary>
     public void AddNotificationHandler(EventHandler<ProgressEventArgs> value)
     {
-        EventHandler<ProgressEventArgs> handler = this._eventInitLog;
+        EventHandler<ProgressEventArgs> handler = this._notificationHandler;
         EventHandler<ProgressEventArgs> handler2;
         do
         {
             handler2 = handler;
             EventHandler<ProgressEventArgs> value2 = (EventHandler<ProgressEventArgs>)Delegate.Combine(handler2, value);
-            handler = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref this._eventInitLog, value2, handler2);
+            handler = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref this._notificationHandler, value2, handler2);
         }
         while (handler != handler2);
     }
     public void RemoveNotificationHandler(EventHandler<ProgressEventArgs> value)
     {
-        EventHandler<ProgressEventArgs> handler = this._eventInitLog;
+        EventHandler<ProgressEventArgs> handler = this._notificationHandler;
         EventHandler<ProgressEventArgs> handler2;
         do
         {
             handler2 = handler;
             EventHandler<ProgressEventArgs> value2 = (EventHandler<ProgressEventArgs>)Delegate.Remove(handler2, value);
-            handler = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref this._eventInitLog, value2, handler2);
+            handler = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref this._notificationHandler, value2, handler2);
         }
         while (handler != handler2);
     }
@@ -207,13 +207,12 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
         }
         return toCut;
     }
-    public void ApplyChangeSet(ChangeSet cs, string label)
+    public void ApplyChangeSet(ChangeSet cs, string packageDirectory)
     {
         var files = new List<string>();
         foreach (var item in cs.changeFiles)
         {
-            var s = Path.Combine(WorkingCopyRoot, item.RepositoryFilePath);
-            files.Add(s);
+            files.Add(Path.Combine(WorkingCopyRoot, item.RepositoryFilePath));
         }
         if (Mode == UpdateMode.Sync || Mode == UpdateMode.Full)
         {
@@ -279,43 +278,43 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
         {
             cs.Comment = string.Empty;
         }
-        var commitFiles = new List<string>();
+        var addedFiles = new List<string>();
         var updatedList = new List<string>();
         if (cs.Type == "файл")
         {
             // Entries are grouped per archive so each archive is read once. Each cleaned
             // in-archive path maps to one cleaned repository path. An exact duplicate is ignored,
             // and a conflicting target throws.
-            var _dfFiles = new Dictionary<string, Dictionary<string, string>>();
+            var entriesByPackage = new Dictionary<string, Dictionary<string, string>>();
             foreach (var iFile in cs.changeFiles)
             {
-                Dictionary<string, string> _local;
-                if (_dfFiles.ContainsKey(iFile.ZipFileName))
+                Dictionary<string, string> packageEntries;
+                if (entriesByPackage.ContainsKey(iFile.ZipFileName))
                 {
-                    _local = _dfFiles[iFile.ZipFileName];
+                    packageEntries = entriesByPackage[iFile.ZipFileName];
                 }
                 else
                 {
-                    _local = new Dictionary<string, string>();
-                    _dfFiles.Add(iFile.ZipFileName, _local);
+                    packageEntries = new Dictionary<string, string>();
+                    entriesByPackage.Add(iFile.ZipFileName, packageEntries);
                 }
-                var zipFile = ZipEntry.CleanName(iFile.ZipFilePath);
+                var entryPath = ZipEntry.CleanName(iFile.ZipFilePath);
                 var relPath = ZipEntry.CleanName(iFile.RepositoryFilePath);
-                if (!_local.ContainsKey(zipFile))
+                if (!packageEntries.ContainsKey(entryPath))
                 {
-                    _local.Add(zipFile, relPath);
+                    packageEntries.Add(entryPath, relPath);
                 }
-                else if (!_local[zipFile].Equals(relPath))
+                else if (!packageEntries[entryPath].Equals(relPath))
                 {
-                    throw new Exception(string.Format("Неоднопеременый путь путь файла {0} в архиве {1}.", zipFile, relPath));
+                    throw new Exception(string.Format("Неоднопеременый путь путь файла {0} в архиве {1}.", entryPath, relPath));
                 }
             }
 
-            foreach (var item in _dfFiles)
+            foreach (var item in entriesByPackage)
             {
-                var reader = new PackageReader(item.Key, label);
+                var reader = new PackageReader(item.Key, packageDirectory);
                 List<string> extractedFiles;
-                commitFiles.AddRange(reader.ExtractList(item.Value, WorkingCopyRoot, this, out extractedFiles));
+                addedFiles.AddRange(reader.ExtractList(item.Value, WorkingCopyRoot, this, out extractedFiles));
                 // Only the extracted files enter the commit list.
                 updatedList.AddRange(extractedFiles);
             }
@@ -396,10 +395,10 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
         {
             // Adding the common parent brings the enclosing folder into the commit. The same
             // length ordering then puts parents first and drops ancestors of the root.
-            var commonapath = CommonParentPath(updatedList);
-            if (!updatedList.Contains(commonapath))
+            var commitParent = CommonParentPath(updatedList);
+            if (!updatedList.Contains(commitParent))
             {
-                updatedList.Add(commonapath);
+                updatedList.Add(commitParent);
             }
             updatedList = updatedList.OrderBy(x => x.Length).Distinct().ToList();
             updatedList.RemoveAll(x => x.Length < WorkingCopyRoot.Length);
@@ -411,7 +410,7 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
                 {
                     if (FileHelper.Exists(updatedList[i]))
                     {
-                        updatedList[i] = CorrectFolderName(updatedList[i]);
+                        updatedList[i] = CorrectFileName(updatedList[i]);
                     }
                     else if (Directory.Exists(updatedList[i]))
                     {
@@ -525,9 +524,9 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
     /// <summary>
     /// File counterpart: the corrected folder plus the file name as GetFiles returns it.
     /// </summary>
-    private static string CorrectFolderName(string s)
+    private static string CorrectFileName(string filePath)
     {
-        FileInfo fi = new FileInfo(s);
+        FileInfo fi = new FileInfo(filePath);
         DirectoryInfo directory = fi.Directory;
         if (string.IsNullOrEmpty(fi.Name))
         {
@@ -635,17 +634,17 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
     /// Stores the new revision. When globalPath is set, it also writes a revision file holding the
     /// change set's user and time. A null result throws.
     /// </summary>
-    public void RecordRevision(SvnCommitResult svnResult, ChangeSet obj)
+    public void RecordRevision(SvnCommitResult svnResult, ChangeSet changeSet)
     {
-        string code = obj.Username;
-        DateTime date = obj.DateTime;
+        string userName = changeSet.Username;
+        DateTime date = changeSet.DateTime;
         if (svnResult != null)
         {
             this._revision = svnResult.Revision;
             if (!string.IsNullOrEmpty(this.globalPath))
             {
                 var revisionFile = new KeyValueFile(this.globalPath, this._revision);
-                revisionFile.SetTitle(code);
+                revisionFile.SetTitle(userName);
                 revisionFile.SetTimestamp(date);
                 revisionFile.Save();
             }
@@ -667,10 +666,10 @@ public sealed partial class SvnWorkingCopy : WorkingCopyBase
             Arguments = updateAttrCommand
         };
         // Blocks until cmd.exe exits.
-        Process _process = Process.Start(processStartInfo);
-        if (_process != null)
+        Process process = Process.Start(processStartInfo);
+        if (process != null)
         {
-            _process.WaitForExit();
+            process.WaitForExit();
         }
     }
 }

@@ -12,19 +12,19 @@ public sealed partial class VersionExporter
 
     private SourceSafeDatabase ssDb;
 
-    private bool verbose;
-    private EventHandler<VersionEventArgs> onProcessComplete;
-    private ExportFilter optionCollector;
+    private bool updateLatest;
+    private EventHandler<VersionEventArgs> onVersionSkipped;
+    private ExportFilter exportFilter;
     private DateTime startDateTime;
     private string downloadPath;
     private string downloadZipFilePath;
     private ArchiveFile vssZipFile;
-    private EventHandler<ProgressEventArgs> onComplete;
-    private List<VSSVersion> previousVersionInProcess;
+    private EventHandler<ProgressEventArgs> onLogMessage;
+    private List<VSSVersion> skippedVersions;
     private List<VSSFile> vSSFiles;
     private List<VSSLabel> vssLabels;
-    private List<string> addedFilePaths;
-    private List<string> addedDirectoryPaths;
+    private List<string> warnings;
+    private List<string> errors;
     private List<string> deletedPaths;
 
     /// <summary>
@@ -46,10 +46,10 @@ public sealed partial class VersionExporter
         public VSSVersion Version;
         public VersionDecision Decision;
 
-        public VersionEventArgs(VSSVersion vssVersion, VersionDecision fileProcessingFlag)
+        public VersionEventArgs(VSSVersion vssVersion, VersionDecision decision)
         {
             Version = vssVersion;
-            Decision = fileProcessingFlag;
+            Decision = decision;
         }
     }
 
@@ -62,8 +62,8 @@ public sealed partial class VersionExporter
         /// The version range; both start at Int64.MaxValue (no bound) and are replaced only when
         /// ExportItems receives a value.
         /// </summary>
-        private long toVersion = 0x7fffffffffffffff;
-        private long fromVersion = 0x7fffffffffffffff;
+        private long toVersion = Int64.MaxValue;
+        private long fromVersion = Int64.MaxValue;
         private List<string> includedSpecs = new List<string>();
         private List<string> excludedSpecs = new List<string>();
         private Dictionary<string, FileRule> itemRules = new Dictionary<string, FileRule>();
@@ -75,17 +75,17 @@ public sealed partial class VersionExporter
         internal sealed class FileRule
         {
             public string pattern = string.Empty;
-            public long minSize = 0x7fffffffffffffff;
-            public long maxSize = 0x7fffffffffffffff;
+            public long minSize = Int64.MaxValue;
+            public long maxSize = Int64.MaxValue;
 
             /// <summary>
             /// The constructor values replace the Int64.MaxValue defaults above.
             /// </summary>
-            public FileRule(string filePath, long size, long totalSize)
+            public FileRule(string pattern, long minSize, long maxSize)
             {
-                pattern = filePath;
-                minSize = size;
-                maxSize = totalSize;
+                this.pattern = pattern;
+                this.minSize = minSize;
+                this.maxSize = maxSize;
             }
         }
 
@@ -126,27 +126,27 @@ public sealed partial class VersionExporter
     /// </summary>
     public void ExportItems(long? fromVersion, long? toVersion, List<VSSItem> vssItems, bool updateLatest, List<string> excludeVSSItems, DateTime? buildDateTime, long? sharewareSize)
     {
-        this.verbose = updateLatest;
-        optionCollector = new ExportFilter();
+        this.updateLatest = updateLatest;
+        exportFilter = new ExportFilter();
         // Removed first, so a second call on this exporter does not register it twice.
-        this.RemoveLogListener(new EventHandler<VersionEventArgs>(this.ms_onDownloadCompleted));
-        this.AddLogListener(new EventHandler<VersionEventArgs>(this.ms_onDownloadCompleted));
+        this.RemoveLogListener(new EventHandler<VersionEventArgs>(this.CollectSkippedVersion));
+        this.AddLogListener(new EventHandler<VersionEventArgs>(this.CollectSkippedVersion));
 
         if (fromVersion.HasValue)
-            optionCollector.SetFromVersion(fromVersion.Value);
+            exportFilter.SetFromVersion(fromVersion.Value);
         if (toVersion.HasValue)
-            optionCollector.SetToVersion(toVersion.Value);
+            exportFilter.SetToVersion(toVersion.Value);
         if (buildDateTime.HasValue)
-            optionCollector.filterDate = new DateTime?(buildDateTime.Value);
+            exportFilter.filterDate = new DateTime?(buildDateTime.Value);
         if (sharewareSize.HasValue)
-            optionCollector.sizeLimit = new long?(sharewareSize.Value);
+            exportFilter.sizeLimit = new long?(sharewareSize.Value);
 
         try
         {
             foreach (string excludeVSSItem in excludeVSSItems)
             {
                 // Each excluded path is added with unbounded size limits.
-                optionCollector.AddVSSItemString(excludeVSSItem, Int64.MaxValue, Int64.MaxValue);
+                exportFilter.AddVSSItemString(excludeVSSItem, Int64.MaxValue, Int64.MaxValue);
             }
         }
         catch (Exception)
@@ -169,19 +169,19 @@ public sealed partial class VersionExporter
     }
     #endregion
 
-    #region ms_onProcessComplete <events>
+    #region onVersionSkipped <events>
 
     // Registers a handler for versions that are not processed
     public void AddLogListener(EventHandler<VersionEventArgs> handler)
     {
-        EventHandler<VersionEventArgs> handler2 = onProcessComplete;
+        EventHandler<VersionEventArgs> handler2 = onVersionSkipped;
         EventHandler<VersionEventArgs> handler3;
         // Lock-free subscribe: retry until CompareExchange finds the field unchanged since it was
         // read, so concurrent adds are not lost.
         do
         {
             handler3 = handler2;
-            handler2 = Interlocked.CompareExchange<EventHandler<VersionEventArgs>>(ref onProcessComplete,
+            handler2 = Interlocked.CompareExchange<EventHandler<VersionEventArgs>>(ref onVersionSkipped,
                 (EventHandler<VersionEventArgs>)Delegate.Combine(handler3, handler), handler3);
         } while (
             (object)handler2 !=
@@ -191,12 +191,12 @@ public sealed partial class VersionExporter
     // Removes a handler for versions that are not processed
     public void RemoveLogListener(EventHandler<VersionEventArgs> handler)
     {
-        EventHandler<VersionEventArgs> handler2 = onProcessComplete;
+        EventHandler<VersionEventArgs> handler2 = onVersionSkipped;
         EventHandler<VersionEventArgs> handler3;
         do
         {
             handler3 = handler2;
-            handler2 = Interlocked.CompareExchange<EventHandler<VersionEventArgs>>(ref onProcessComplete,
+            handler2 = Interlocked.CompareExchange<EventHandler<VersionEventArgs>>(ref onVersionSkipped,
                 (EventHandler<VersionEventArgs>)Delegate.Remove(handler3, handler), handler3);
         } while (
             (object)handler2 !=
@@ -206,12 +206,12 @@ public sealed partial class VersionExporter
     // Registered data handler from main thread
     public void AddLogListener(EventHandler<ProgressEventArgs> handler)
     {
-        EventHandler<ProgressEventArgs> handler2 = onComplete;
+        EventHandler<ProgressEventArgs> handler2 = onLogMessage;
         EventHandler<ProgressEventArgs> handler3;
         do
         {
             handler3 = handler2;
-            handler2 = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref onComplete,
+            handler2 = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref onLogMessage,
                 (EventHandler<ProgressEventArgs>)Delegate.Combine(handler3, handler), handler3);
         } while (
             (object)handler2 !=
@@ -221,12 +221,12 @@ public sealed partial class VersionExporter
     // Removes registered handler from main thread
     public void RemoveLogListener(EventHandler<ProgressEventArgs> handler)
     {
-        EventHandler<ProgressEventArgs> handler2 = onComplete;
+        EventHandler<ProgressEventArgs> handler2 = onLogMessage;
         EventHandler<ProgressEventArgs> handler3;
         do
         {
             handler3 = handler2;
-            handler2 = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref onComplete,
+            handler2 = Interlocked.CompareExchange<EventHandler<ProgressEventArgs>>(ref onLogMessage,
                 (EventHandler<ProgressEventArgs>)Delegate.Remove(handler3, handler), handler3);
         } while (
             (object)handler2 !=
@@ -238,7 +238,7 @@ public sealed partial class VersionExporter
     // Callback method for error messages from VSS database
     private void GetDownloadThreadStdOutput(object sender, DatabaseMessageArgs e)
     {
-        ms_OnOLEMessage(sender, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
+        ForwardLogMessage(sender, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
             e.Message, sender));
     }
 
@@ -248,12 +248,12 @@ public sealed partial class VersionExporter
     }
 
     // Callback method for versions that are not processed
-    private void ms_onDownloadCompleted(object sender, VersionEventArgs e)
+    private void CollectSkippedVersion(object sender, VersionEventArgs e)
     {
         VSSVersion vssVersion = e.Version;
 
         // Give information that a file will be processed
-        ms_OnOLEMessage((object)this, 
+        ForwardLogMessage(this,
             new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, StringDecoder.DecodeString(1907179910) + vssVersion + 
                 StringDecoder.DecodeString(1907180014) + 
                 ((VSSFile)vssVersion.VSSItem).Size + 
@@ -262,25 +262,25 @@ public sealed partial class VersionExporter
 
         // Skipped versions are collected per file. The list restarts when a skipped version
         // belongs to a different Spec, so it holds only versions of the most recent file.
-        if (previousVersionInProcess == null ||
-            (previousVersionInProcess.Count > 0 &&
-            !previousVersionInProcess[0].VSSItem.Spec.Equals(vssVersion.VSSItem.Spec)))
+        if (skippedVersions == null ||
+            (skippedVersions.Count > 0 &&
+            !skippedVersions[0].VSSItem.Spec.Equals(vssVersion.VSSItem.Spec)))
         {
-            this.previousVersionInProcess = new List<VSSVersion>();
+            this.skippedVersions = new List<VSSVersion>();
         }
 
-        this.previousVersionInProcess.Add(vssVersion);
+        this.skippedVersions.Add(vssVersion);
     }
 
     /// <summary>
     /// The incoming level is dropped, and everything is forwarded as Info with this exporter as
     /// sender.
     /// </summary>
-    private void ms_OnOLEMessage(object sender, ProgressEventArgs oleMessage)
+    private void ForwardLogMessage(object sender, ProgressEventArgs message)
     {
         // Forward the message to the registered listeners
-        if (onComplete != null)
-            onComplete(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, oleMessage.Message, this));
+        if (onLogMessage != null)
+            onLogMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, message.Message, this));
     }
 
     // Callback method for VSS versions
@@ -308,17 +308,17 @@ public sealed partial class VersionExporter
             case VSSVersion.VersionType.Branched:
             case VSSVersion.VersionType.Rollback:                    
                 // Resolve file processing flag
-                VersionDecision processingFlag =
-                    optionCollector.ProcessFile(version, verbose);
+                VersionDecision decision =
+                    exportFilter.ProcessFile(version, updateLatest);
 
                 // Check if file can be discarded because of file size or some other flag
-                if (processingFlag == VersionDecision.DoNotProcessAnyVersion
-                    || processingFlag == VersionDecision.DoNotProcessFurtherVersions
-                    || processingFlag == VersionDecision.DoNotProcessThisRevision)
+                if (decision == VersionDecision.DoNotProcessAnyVersion
+                    || decision == VersionDecision.DoNotProcessFurtherVersions
+                    || decision == VersionDecision.DoNotProcessThisRevision)
                 {
-                    // onProcessComplete is non-null here because ExportItems registers
-                    // ms_onDownloadCompleted before any item is processed.
-                    onProcessComplete.Invoke(this, new VersionEventArgs(version, processingFlag));
+                    // onVersionSkipped is non-null here because ExportItems registers
+                    // CollectSkippedVersion before any item is processed.
+                    onVersionSkipped.Invoke(this, new VersionEventArgs(version, decision));
                     break;
                 }
 
@@ -342,18 +342,18 @@ public sealed partial class VersionExporter
                             vssFile.Size = new Alphaleonis.Win32.Filesystem.FileInfo(targetPath).Length;
 
                         // Recheck if file should be excluded now that the size is known
-                        if (processingFlag == VersionDecision.UnknownFileSize)
+                        if (decision == VersionDecision.UnknownFileSize)
                         {
                             // Second pass with the size now known. A discarding decision is
                             // reported and the temporary file removed without being stored.
-                            processingFlag = optionCollector.ProcessFile(version, verbose);
+                            decision = exportFilter.ProcessFile(version, updateLatest);
 
                             // Check if file can be discarded because of file size or some other flag
-                            if (processingFlag == VersionDecision.DoNotProcessAnyVersion
-                                || processingFlag == VersionDecision.DoNotProcessFurtherVersions
-                                || processingFlag == VersionDecision.DoNotProcessThisRevision)
+                            if (decision == VersionDecision.DoNotProcessAnyVersion
+                                || decision == VersionDecision.DoNotProcessFurtherVersions
+                                || decision == VersionDecision.DoNotProcessThisRevision)
                             {
-                                onProcessComplete.Invoke(this, new VersionEventArgs(version, processingFlag));
+                                onVersionSkipped.Invoke(this, new VersionEventArgs(version, decision));
                                 FileHelper.tryDeleteFile(targetPath);
                                 break;
                             }
@@ -362,30 +362,30 @@ public sealed partial class VersionExporter
 
                     // Only the two processing decisions may reach this point, and anything else
                     // throws NotSupportedException.
-                    if (processingFlag != VersionDecision.ProcessAllVersions &&
-                        processingFlag != VersionDecision.ProcessOnlyThisLatestVersion)
+                    if (decision != VersionDecision.ProcessAllVersions &&
+                        decision != VersionDecision.ProcessOnlyThisLatestVersion)
                     {
                         throw new NotSupportedException();
                     }
 
-                    // With verbose set, files whose Spec ends with one of these suffixes are
+                    // With updateLatest set, files whose Spec ends with one of these suffixes are
                     // touched before being stored.
-                    if (verbose && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180171), StringComparison.InvariantCultureIgnoreCase))
+                    if (updateLatest && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180171), StringComparison.InvariantCultureIgnoreCase))
                     {
                         FileCleaner.touchExe(targetPath);
                     }
 
-                    if (verbose && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180165), StringComparison.InvariantCultureIgnoreCase))
+                    if (updateLatest && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180165), StringComparison.InvariantCultureIgnoreCase))
                     {
                         FileCleaner.touchExe(targetPath);
                     }
 
-                    if (verbose && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180183), StringComparison.InvariantCultureIgnoreCase))
+                    if (updateLatest && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180183), StringComparison.InvariantCultureIgnoreCase))
                     {
                         FileCleaner.touchExe(targetPath);
                     }
 
-                    if (verbose && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180257), StringComparison.InvariantCultureIgnoreCase))
+                    if (updateLatest && version.VSSItem.Spec.EndsWith(StringDecoder.DecodeString(1907180257), StringComparison.InvariantCultureIgnoreCase))
                     {
                         FileCleaner.touchInf(targetPath);
                     }
@@ -402,8 +402,8 @@ public sealed partial class VersionExporter
                     catch (Exception exc)
                     {
                         // A storing failure does not stop the export. The message is kept in this
-                        // package's addedDirectoryPaths list and logged.
-                        addToAddedDirectoryPathList(StringDecoder.DecodeString(1907180286) + 
+                        // package's errors list and logged.
+                        addError(StringDecoder.DecodeString(1907180286) + 
                             version.VSSItem.Spec + 
                             StringDecoder.DecodeString(1907180241) + exc.Message + StringDecoder.DecodeString(1907180072));
                     }
@@ -414,7 +414,7 @@ public sealed partial class VersionExporter
                 else
                 {
                     // Register version as failed if version doesn't exist after get version
-                    addToAddedDirectoryPathList(StringDecoder.DecodeString(1907180064) + version.ToString());
+                    addError(StringDecoder.DecodeString(1907180064) + version.ToString());
                 }
 
                 break;
@@ -431,12 +431,12 @@ public sealed partial class VersionExporter
         VSSFile vssFile = e.File;
 
         // Remove the entries for this file that only reference the previous version now found to be missing.
-        if ((previousVersionInProcess != null) && (previousVersionInProcess.Count > 0) &&
-            previousVersionInProcess[0].VSSItem.Spec.Equals(vssFile.Spec))
+        if ((skippedVersions != null) && (skippedVersions.Count > 0) &&
+            skippedVersions[0].VSSItem.Spec.Equals(vssFile.Spec))
         {
             // Checking only the first entry's Spec is enough because the list is restarted
             // whenever the Spec changes.
-            foreach (VSSVersion removeVersion in this.previousVersionInProcess)
+            foreach (VSSVersion removeVersion in this.skippedVersions)
             {
                 vssFile.Versions.Remove(removeVersion);
             }
@@ -458,7 +458,7 @@ public sealed partial class VersionExporter
                 vssLabels.Add(label);
         }
 
-        ms_OnOLEMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
+        ForwardLogMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
             StringDecoder.DecodeString(1907180033) + vssFile.Spec +
             StringDecoder.DecodeString(1907180050) + vssFile.Versions.Count.ToString() +
             StringDecoder.DecodeString(1907180143), this));
@@ -488,27 +488,27 @@ public sealed partial class VersionExporter
         vssZipFile = new ArchiveFile(Guid.NewGuid().ToString() + StringDecoder.DecodeString(1907180157),
             this.downloadPath);
 
-        ms_OnOLEMessage((object)this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
+        ForwardLogMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
             StringDecoder.DecodeString(1907180106), this));
 
-        ms_OnOLEMessage((object)this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
+        ForwardLogMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
             StringDecoder.DecodeString(1907180430) + this.vssZipFile.ArchivePath + StringDecoder.DecodeString(1907180438), this));
 
         this.vSSFiles = new List<VSSFile>();
 
         this.vssLabels = new List<VSSLabel>();
 
-        this.addedFilePaths = new List<string>();
-        this.addedDirectoryPaths = new List<string>();
+        this.warnings = new List<string>();
+        this.errors = new List<string>();
         this.deletedPaths = new List<string>();
     }
 
     private void CommitVSSPackage()
     {
-        ms_OnOLEMessage((object)this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
+        ForwardLogMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
             StringDecoder.DecodeString(1907180524) + this.vssZipFile.ArchivePath + StringDecoder.DecodeString(1907180438), this));
 
-        KrepostPackageContents pack = new KrepostPackageContents(this.startDateTime, this.addedFilePaths, this.addedDirectoryPaths,
+        KrepostPackageContents pack = new KrepostPackageContents(this.startDateTime, this.warnings, this.errors,
             this.deletedPaths, this.vssZipFile.ArchivePath, this.vSSFiles, this.vssLabels);
 
         // Serialized while Versions are still set. They are cleared below only after the package
@@ -526,20 +526,18 @@ public sealed partial class VersionExporter
         foreach(VSSFile f in vSSFiles)
             f.Versions = null;
 
-        ms_OnOLEMessage((object)this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
+        ForwardLogMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
             StringDecoder.DecodeString(1907180106), this));
     }
 
     // Callback method for changed items
     private void GetDownloadThreadStdOutput(object senderObject, ItemChangedEventArgs e)
     {
-        ItemReference item = e.Item;
-
         // Every project of the walk carries Deleted (ExportItems walks deleted items too), so the
         // walk flags a deleted project with Rollback: only those are recorded.
         if ((e.Flags & VSSItem.PreLoadOptions.Rollback) == VSSItem.PreLoadOptions.Rollback)
         {
-            this.deletedPaths.Add(item.Spec);
+            this.deletedPaths.Add(e.Item.Spec);
         }
     }
 	#endregion
@@ -549,13 +547,13 @@ public sealed partial class VersionExporter
 	/// <summary>
 	/// Each distinct message is stored and logged once, and repeats of the same text are dropped.
 	/// </summary>
-	private void addToAddedDirectoryPathList(string directory)
+	private void addError(string message)
     {
-        if (!addedDirectoryPaths.Contains(directory))
+        if (!errors.Contains(message))
         {
-            this.addedDirectoryPaths.Add(directory);
-            ms_OnOLEMessage((object)this,new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
-                StringDecoder.DecodeString(1907180351) + directory, this));
+            this.errors.Add(message);
+            ForwardLogMessage(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info,
+                StringDecoder.DecodeString(1907180351) + message, this));
         }
     }
     #endregion

@@ -14,7 +14,7 @@ public sealed class VssExporter
     private SourceSafeDatabase ssDb;
 
     public static DateTime? lastRun = new DateTime?();
-    public ArchiveWriter outputArchive;
+    public ArchiveWriter progressLog;
     private List<VSSItem> vssItems;
 
     // Connection parameters
@@ -23,9 +23,9 @@ public sealed class VssExporter
     private string vssPassword;
 
     // Update/download parameters
-    public bool expandArchives;
-    public bool isBusy;
-    public int retryCount;
+    public bool updateLatest;
+    public bool preserveFileTimes;
+    public int mergeWindowDays;
     /// <summary>
     /// Null means the value is not passed on to ExportItems, which then keeps its own default.
     /// </summary>
@@ -37,7 +37,7 @@ public sealed class VssExporter
     /// Passed to ExportItems as the exclusion list, where each entry becomes a rule with unbounded
     /// sizes.
     /// </summary>
-    public List<string> includedPaths = new List<string>();
+    public List<string> excludedPaths = new List<string>();
     public bool isActive = true;
     private string downloadDirectory;
     public SvnWorkingCopy Job;
@@ -45,11 +45,11 @@ public sealed class VssExporter
     private EventHandler<System.EventArgs> updateEndHandler;
 
     // Upload parameters
-    private string upUsername;
-    private string upPassword;
-    private string upUrl;
+    private string svnClientPath;
+    private string repositoryUrl;
+    private string svnUserName;
     public string targetPath;
-    private string uploadArchiveFile;
+    private string repositoryPath;
     private EventHandler<ProgressEventArgs> uploadStdOutputHandler;
     private EventHandler<System.EventArgs> uploadEndHandler;
     #endregion
@@ -87,10 +87,10 @@ public sealed class VssExporter
 
         // Every database message opens a modal error box, which blocks the calling thread until it
         // is dismissed.
-        ssDb.Exception += new EventHandler<DatabaseMessageArgs>(ssDb_entry);
+        ssDb.Exception += new EventHandler<DatabaseMessageArgs>(ssDb_Exception);
     }
 
-    void ssDb_entry(object sender, DatabaseMessageArgs e)
+    void ssDb_Exception(object sender, DatabaseMessageArgs e)
     {
         MessageBox.Show(e.Message, StringDecoder.DecodeString(1907191210), MessageBoxButton.OK, MessageBoxImage.Hand);
     }
@@ -126,15 +126,15 @@ public sealed class VssExporter
         // The archive is created only on the first call, so later calls with another directory
         // keep the first archive's location. Its file name carries a timestamp of the moment it
         // was created.
-        if (outputArchive == null)
-            this.outputArchive = new ArchiveWriter(Path.Combine(downloadDirectory, StringDecoder.DecodeString(1907193240) + ChangeMerger.FormatTimestamp(DateTime.Now) + StringDecoder.DecodeString(1907179758)));
+        if (progressLog == null)
+            this.progressLog = new ArchiveWriter(Path.Combine(downloadDirectory, StringDecoder.DecodeString(1907193240) + ChangeMerger.FormatTimestamp(DateTime.Now) + StringDecoder.DecodeString(1907179758)));
     }
 
     /// <summary>
     /// Takes the time of the previous import from the change-set files it left in the work folder,
     /// so that an import commits only what is newer; with none there, every change is kept.
     /// </summary>
-    public void SetTime0806()
+    public void LoadLastRunTime()
     {
         FileInfo[] changesets = new DirectoryInfo(GetOutputDirectory()).GetFiles("changeset-*.xml");
         lastRun = changesets.Length == 0 ? new DateTime?() : changesets.Max(info => info.LastWriteTime);
@@ -142,17 +142,17 @@ public sealed class VssExporter
 
     public void ExportVersions()
     {
-        VersionExporter dt = new VersionExporter(this.vssDbPath, this.vssUsername, this.vssPassword, GetOutputDirectory());
-        dt.AddLogListener(new EventHandler<ProgressEventArgs>(OnDownloadUpdate));
+        VersionExporter exporter = new VersionExporter(this.vssDbPath, this.vssUsername, this.vssPassword, GetOutputDirectory());
+        exporter.AddLogListener(new EventHandler<ProgressEventArgs>(OnDownloadUpdate));
         try
         {
             // Arguments are matched by position: fromVersion and toVersion fill ExportItems'
-            // version range, includedPaths its exclusion list, sinceDate its date filter and
+            // version range, excludedPaths its exclusion list, sinceDate its date filter and
             // maxFileSize its per-file size limit.
-            dt.ExportItems(fromVersion, toVersion, vssItems, expandArchives, includedPaths, sinceDate, maxFileSize);
+            exporter.ExportItems(fromVersion, toVersion, vssItems, updateLatest, excludedPaths, sinceDate, maxFileSize);
             // End listeners run only when ExportItems returns normally. On an exception they are
             // skipped and only the log message below is sent.
-            this.InsertUpdateEndListener(this, EventArgs.Empty);
+            this.OnDownloadEnd(this, EventArgs.Empty);
             this.OnDownloadUpdate(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, StringDecoder.DecodeString(1907179771), this));
         }
         catch (Exception ex)
@@ -204,7 +204,7 @@ public sealed class VssExporter
         } while ((object)handler2 != (object)handler3);
     }
 
-    private void InsertUpdateEndListener(object sender, System.EventArgs e)
+    private void OnDownloadEnd(object sender, System.EventArgs e)
     {
         if (updateEndHandler != null)
             updateEndHandler(sender, e);
@@ -236,30 +236,30 @@ public sealed class VssExporter
     #endregion
 
     #region Upload
-    public void ConfigureLabelJob(string user, string pwd, string url, string comment)
+    public void ConfigureLabelJob(string svnClientPath, string repositoryUrl, string userName, string workingCopyPath)
     {
-        this.Job = new SvnWorkingCopy(user, pwd, url, StringDecoder.DecodeString(1907189490), comment);
-        this.upUsername = user;
-        this.upPassword = pwd;
-        this.upUrl = url;
+        this.Job = new SvnWorkingCopy(svnClientPath, repositoryUrl, userName, StringDecoder.DecodeString(1907189490), workingCopyPath);
+        this.svnClientPath = svnClientPath;
+        this.repositoryUrl = repositoryUrl;
+        this.svnUserName = userName;
     }
 
-    public void SetLabelName(string path)
+    public void SetRepositoryPath(string path)
     {
-        this.uploadArchiveFile = path;
+        this.repositoryPath = path;
     }
 
     public void ExportLabels()
     {
-        LogSyncJob ut = new LogSyncJob(this.upUsername, this.upPassword, this.upUrl, GetOutputDirectory(), this);
-        ut.AddLogHandler(new EventHandler<ProgressEventArgs>(this.OnUploadUpdate));
+        LogSyncJob syncJob = new LogSyncJob(this.svnClientPath, this.repositoryUrl, this.svnUserName, GetOutputDirectory(), this);
+        syncJob.AddLogHandler(new EventHandler<ProgressEventArgs>(this.OnUploadUpdate));
         try
         {
             // Packages are merged before the sync runs. If merging throws, no sync happens and the
             // end listeners are not raised.
-            ut.MergeAllPackages();
-            ut.RunSyncJob(this.uploadArchiveFile, targetPath);
-            this.InsertUploadEndListener(this, EventArgs.Empty);
+            syncJob.MergeAllPackages();
+            syncJob.RunSyncJob(this.repositoryPath, targetPath);
+            this.OnUploadEnd(this, EventArgs.Empty);
             this.OnUploadUpdate(this, new ProgressEventArgs(ProgressEventArgs.LogLevel.Info, StringDecoder.DecodeString(1907179771), this));
         }
         catch (Exception ex)
@@ -315,7 +315,7 @@ public sealed class VssExporter
         } while ((object)handler2 != (object)handler3);
     }
 
-    private void InsertUploadEndListener(object sender, System.EventArgs e)
+    private void OnUploadEnd(object sender, System.EventArgs e)
     {
         if (uploadEndHandler != null)
             uploadEndHandler(sender, e);

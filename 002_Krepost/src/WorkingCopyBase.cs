@@ -13,7 +13,7 @@ public abstract class WorkingCopyBase
     /// <summary>
     /// The repository URL.
     /// </summary>
-    protected readonly string path;
+    protected readonly string repositoryRootUrl;
     /// <summary>
     /// The folder of the revision files that RecordRevision writes; nothing sets it.
     /// </summary>
@@ -21,7 +21,7 @@ public abstract class WorkingCopyBase
 
     protected WorkingCopyBase(string svnClientPath, string repositoryUrl, string userName)
     {
-        this.path = repositoryUrl;
+        this.repositoryRootUrl = repositoryUrl;
         this._client = new SvnClient();
         this._client.Authentication.DefaultCredentials = new FixedCredentials(userName, string.Empty);
     }
@@ -29,9 +29,9 @@ public abstract class WorkingCopyBase
     /// <summary>
     /// The repository URL with its trailing '/', the prefix of every listed entry's URI.
     /// </summary>
-    public Uri StubSourceSafeRepository
+    public Uri RepositoryRootUri
     {
-        get { return new Uri(ChangeMerger.CombineUri(this.path, string.Empty)); }
+        get { return new Uri(ChangeMerger.CombineUri(this.repositoryRootUrl, string.Empty)); }
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ public abstract class WorkingCopyBase
     public Collection<SvnListEventArgs> SvnList(string relativePath)
     {
         Collection<SvnListEventArgs> entries;
-        this._client.GetList(new Uri(ChangeMerger.CombineUri(this.path, relativePath)), out entries);
+        this._client.GetList(new Uri(ChangeMerger.CombineUri(this.repositoryRootUrl, relativePath)), out entries);
         return entries;
     }
 }

@@ -94,10 +94,10 @@ public class ImportTests : IDisposable
     /// </summary>
     private void SelectWorkFolder(string work)
     {
-        job.outputArchive = null;
+        job.progressLog = null;
         job.SetOutputDirectory(work);
-        job.SetTime0806();
-        job.retryCount = 5;
+        job.LoadLastRunTime();
+        job.mergeWindowDays = 5;
     }
 
     /// <summary>
@@ -107,13 +107,13 @@ public class ImportTests : IDisposable
     private bool Import(string work, string repository, List<string> messages)
     {
         bool finished = false;
-        EventHandler<ProgressEventArgs> onMessage = (s, e) => { job.outputArchive.PatchWith(e.Message); messages.Add(job.outputArchive.GetLastMessage()); };
+        EventHandler<ProgressEventArgs> onMessage = (s, e) => { job.progressLog.Append(e.Message); messages.Add(job.progressLog.GetLastMessage()); };
         EventHandler<EventArgs> onFinished = (s, e) => finished = true;
         job.isActive = true;
         job.targetPath = Alphaleonis.Win32.Filesystem.Path.Combine(job.GetOutputDirectory(), "ciacgui17951");
         job.ConfigureLabelJob("/usr/bin/svn", repository, "alice", job.targetPath);
-        job.SetLabelName(string.Empty);
-        job.outputArchive.Reset();
+        job.SetRepositoryPath(string.Empty);
+        job.progressLog.Reset();
         job.AddCheckoutCompletedListener(onMessage);
         job.AddCheckoutCompletedListener(onFinished);
         job.ExportLabels();

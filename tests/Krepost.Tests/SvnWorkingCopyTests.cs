@@ -47,8 +47,8 @@ public class SvnWorkingCopyTests : IDisposable
         foreach (SvnListEventArgs entry in job.SvnList(fromItem.Path))
         {
             string partialName = entry.EntryUri.ToString();
-            if (partialName.StartsWith(job.StubSourceSafeRepository.ToString(), StringComparison.InvariantCultureIgnoreCase))
-                partialName = partialName.Substring(job.StubSourceSafeRepository.ToString().Length);
+            if (partialName.StartsWith(job.RepositoryRootUri.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                partialName = partialName.Substring(job.RepositoryRootUri.ToString().Length);
             CheckableTreeNode item = new CheckableTreeNode(entry.Name, partialName);
             if (entry.Entry.NodeKind == SvnNodeKind.Directory)
                 item.AddChild(new CheckableTreeNode("(XXX-dummy)"));

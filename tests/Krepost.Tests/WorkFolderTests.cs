@@ -16,10 +16,10 @@ public class WorkFolderTests
         VssExporter job = VssExporter.GetInstance();
         job.SetOutputDirectory(folder);
         Assert.True(Directory.Exists(folder));
-        Assert.NotNull(job.outputArchive);
+        Assert.NotNull(job.progressLog);
 
         TestData.WriteFiles(folder, "a.zip", "", "b.zip", "", "notes.txt", "");
-        job.SetTime0806();
+        job.LoadLastRunTime();
         AlphaFS.FileInfo[] packages = new AlphaFS.DirectoryInfo(job.GetOutputDirectory()).GetFiles(CConstants.VSS_NAME_ARCHIVE);
         Assert.Equal(2, packages.Length);
         Assert.Null(VssExporter.lastRun);
@@ -41,7 +41,7 @@ public class WorkFolderTests
         job.SetOutputDirectory(folder);
         TestData.WriteFiles(folder, "changeset-00000.xml", "[]");
         File.SetLastWriteTime(Path.Combine(folder, "changeset-00000.xml"), new System.DateTime(2010, 5, 1));
-        job.SetTime0806();
+        job.LoadLastRunTime();
         Assert.Equal(new System.DateTime(2010, 5, 1), VssExporter.lastRun);
         VssExporter.lastRun = null;
         Directory.Delete(folder, true);

@@ -85,7 +85,7 @@ namespace Dalraren.Krepost.Common
         {
 			foreach (VSSFile file in packages[0].FilesInPackage)
 			{
-				file.object1 = packages[0];
+				file.Package = packages[0];
 
 				// For each file, go through and add all of its versions as individual changeset targets
 				if (file.Versions != null)

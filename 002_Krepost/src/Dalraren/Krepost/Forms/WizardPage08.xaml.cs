@@ -36,7 +36,7 @@ namespace Dalraren.Krepost.Forms
             this.summaryText.Text = string.Empty;
             this.detailText.Text = string.Empty;
 
-            this._parent.Job.SetTime0806();
+            this._parent.Job.LoadLastRunTime();
 
             // WizardPage07 only stores folders that existed when Next was pressed, so a missing
             // folder here is raised as an exception rather than a warning.

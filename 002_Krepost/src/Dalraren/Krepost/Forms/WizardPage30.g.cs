@@ -46,7 +46,7 @@ namespace Dalraren.Krepost.Forms {
                 this.LblErrorDetail.Text = "";
                 return;
             }
-            this.mainWindow.Job.includedPaths = excludedExtensions;
+            this.mainWindow.Job.excludedPaths = excludedExtensions;
             try {
                 if ((this.ChkLimitStartRevision.IsChecked == true)) {
                     this.mainWindow.Job.fromVersion = System.Int64.Parse(this.TxtStartRevision.Text);
@@ -60,16 +60,16 @@ namespace Dalraren.Krepost.Forms {
                 this.LblErrorDetail.Text = "";
                 return;
             }
-            this.mainWindow.Job.expandArchives = (this.ChkAllowOverwrite.IsChecked == true);
-            this.mainWindow.Job.isBusy = (this.ChkPreserveTimes.IsChecked == true);
+            this.mainWindow.Job.updateLatest = (this.ChkAllowOverwrite.IsChecked == true);
+            this.mainWindow.Job.preserveFileTimes = (this.ChkPreserveTimes.IsChecked == true);
             if ((this.RbRetain5Days.IsChecked == true)) {
-                this.mainWindow.Job.retryCount = 5;
+                this.mainWindow.Job.mergeWindowDays = 5;
             }
             else if ((this.RbRetain15Days.IsChecked == true)) {
-                this.mainWindow.Job.retryCount = 15;
+                this.mainWindow.Job.mergeWindowDays = 15;
             }
             else if ((this.RbRetain30Days.IsChecked == true)) {
-                this.mainWindow.Job.retryCount = 30;
+                this.mainWindow.Job.mergeWindowDays = 30;
             }
             else {
                 throw new System.Exception("Unknown charge code identification mode");

@@ -41,7 +41,7 @@ namespace Dalraren.Krepost.Forms {
             this.mainWindow.IsNextButtonEnabled = false;
             this.mainWindow.IsCancelButtonEnabled = true;
             this.mainWindow.FormStatusMessage = System.String.Empty;
-            this.mainWindow.Job.outputArchive.Reset();
+            this.mainWindow.Job.progressLog.Reset();
             this.mainWindow.Job.AddCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Engine_Event));
             this.mainWindow.Job.AddCompletedListener(new System.EventHandler<System.EventArgs>(this.Engine_Done));
             System.Threading.Thread exportThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.mainWindow.Job.ExportVersions));
@@ -59,8 +59,8 @@ namespace Dalraren.Krepost.Forms {
         }
         
         private void Engine_Event(object sender, ProgressEventArgs e) {
-            lock (this.mainWindow.Job.outputArchive) {
-                this.mainWindow.Job.outputArchive.PatchWith(e.Message);
+            lock (this.mainWindow.Job.progressLog) {
+                this.mainWindow.Job.progressLog.Append(e.Message);
             }
             this.SafeUpdateUI(this.LblProgressLine);
         }
@@ -72,7 +72,7 @@ namespace Dalraren.Krepost.Forms {
                 return;
             }
             try {
-                textBlock.Text = this.mainWindow.Job.outputArchive.GetLastMessage();
+                textBlock.Text = this.mainWindow.Job.progressLog.GetLastMessage();
             }
             catch (System.Exception) {
             }

@@ -41,7 +41,7 @@ namespace Dalraren.Krepost.Forms {
                 this.LblSelectionHint.Text = "Sélectionnez un répertoire.";
                 return;
             }
-            this.mainWindow.Job.SetLabelName(selectedItem.Path);
+            this.mainWindow.Job.SetRepositoryPath(selectedItem.Path);
             this.mainWindow.NavigateTo(new WizardPage70());
         }
         
@@ -112,8 +112,8 @@ namespace Dalraren.Krepost.Forms {
             System.Collections.ObjectModel.Collection<SharpSvn.SvnListEventArgs> entries = this.mainWindow.Job.Job.SvnList(relativePath);
             foreach (SharpSvn.SvnListEventArgs entry in entries) {
                 string partialName = entry.EntryUri.ToString();
-                if (partialName.StartsWith(this.mainWindow.Job.Job.StubSourceSafeRepository.ToString(), System.StringComparison.InvariantCultureIgnoreCase)) {
-                    partialName = partialName.Substring(this.mainWindow.Job.Job.StubSourceSafeRepository.ToString().Length);
+                if (partialName.StartsWith(this.mainWindow.Job.Job.RepositoryRootUri.ToString(), System.StringComparison.InvariantCultureIgnoreCase)) {
+                    partialName = partialName.Substring(this.mainWindow.Job.Job.RepositoryRootUri.ToString().Length);
                 }
                 CheckableTreeNode item = this.CreateCheckableTreeNode(entry.Name, partialName, (entry.Entry.NodeKind == SharpSvn.SvnNodeKind.Directory));
                 fromItem.AddChild(item);

@@ -36,7 +36,7 @@ namespace Dalraren.Krepost.Forms {
             mainWindow.IsCancelButtonEnabled = true;
             mainWindow.FormStatusMessage = string.Empty;
             // Cleared before the worker starts so the status shows only this run's actions.
-            mainWindow.Job.outputArchive.Reset();
+            mainWindow.Job.progressLog.Reset();
             // Both handlers are attached before the thread starts so no early event is missed.
             mainWindow.Job.AddCheckoutCompletedListener(new System.EventHandler<ProgressEventArgs>(this.Job_MessagesChanged));
             mainWindow.Job.AddCheckoutCompletedListener(new System.EventHandler<System.EventArgs>(this.Job_Finished));
@@ -54,8 +54,8 @@ namespace Dalraren.Krepost.Forms {
 
         private void Job_MessagesChanged(object sender, ProgressEventArgs e) {
             // Adds are serialized with any other code that locks the same archive.
-            lock (this.mainWindow.Job.outputArchive) {
-                this.mainWindow.Job.outputArchive.PatchWith(e.Message);
+            lock (this.mainWindow.Job.progressLog) {
+                this.mainWindow.Job.progressLog.Append(e.Message);
             }
             this.SetBlockText(this.StatusText);
         }
@@ -76,7 +76,7 @@ namespace Dalraren.Krepost.Forms {
             }
             // If reading the latest entry fails, the previous text stays.
             try {
-                textBlock.Text = this.mainWindow.Job.outputArchive.GetLastMessage();
+                textBlock.Text = this.mainWindow.Job.progressLog.GetLastMessage();
             }
             catch (System.Exception) {
             }

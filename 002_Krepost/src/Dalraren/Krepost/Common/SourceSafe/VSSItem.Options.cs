@@ -24,6 +24,6 @@ namespace Dalraren.Krepost.Common.SourceSafe
     /// The package that holds this item's versions, set when a package is read back.
     /// </summary>
     [XmlIgnore]
-    public object object1;
+    public object Package;
   }
 }
