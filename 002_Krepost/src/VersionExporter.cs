@@ -111,9 +111,9 @@ public sealed partial class VersionExporter
 
         // Register handlers for possible return values
         this.ssDb.Exception += new EventHandler<DatabaseMessageArgs>(this.GetDownloadThreadStdOutput);
-        this.ssDb.KreposterErrorLog += new EventHandler<ItemChangedEventArgs>(this.GetDownloadThreadStdOutput);
-        this.ssDb.KreposterVerboseLog += new EventHandler<FileFoundArgs>(this.GetDownloadThreadStdOutput);
-        this.ssDb.KreposterActionStarting += new EventHandler<VersionDownloadArgs>(this.GetDownloadThreadStdOutput);
+        this.ssDb.KreposterProjectFound += new EventHandler<ItemChangedEventArgs>(this.GetDownloadThreadStdOutput);
+        this.ssDb.KreposterFileFound += new EventHandler<FileFoundArgs>(this.GetDownloadThreadStdOutput);
+        this.ssDb.KreposterVersionFound += new EventHandler<VersionDownloadArgs>(this.GetDownloadThreadStdOutput);
         this.ssDb.KreposterDebugLog += new EventHandler(this.GetDownloadThreadStdOutput);
     }
     #endregion

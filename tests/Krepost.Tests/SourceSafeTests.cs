@@ -110,9 +110,9 @@ public class SourceSafeTests : IDisposable
         SourceSafeDatabase db = TestData.OpenDatabase(ini, "admin", "secret", vss6);
         string target = Path.Combine(Path.GetDirectoryName(ini), "version");
         List<string> events = new List<string>();
-        db.KreposterErrorLog += (s, e) => events.Add("project " + e.Item.Spec + " " + e.Flags);
-        db.KreposterVerboseLog += (s, e) => events.Add("file " + e.File.Spec + " " + string.Join(",", e.File.Versions.Select(v => v.VersionNumber)));
-        db.KreposterActionStarting += (s, e) =>
+        db.KreposterProjectFound += (s, e) => events.Add("project " + e.Item.Spec + " " + e.Flags);
+        db.KreposterFileFound += (s, e) => events.Add("file " + e.File.Spec + " " + string.Join(",", e.File.Versions.Select(v => v.VersionNumber)));
+        db.KreposterVersionFound += (s, e) =>
         {
             // 2005 knows the size and offers the version itself; VSS 6 offers it as the difference.
             Assert.Equal(vss6, e.Source == null);

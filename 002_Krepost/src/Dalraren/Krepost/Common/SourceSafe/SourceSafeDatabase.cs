@@ -170,18 +170,18 @@ namespace Dalraren.Krepost.Common.SourceSafe
             }
         }
 
-        public VSSItem GetVSSItemByPath(string path, ItemReference versionParent)
+        public VSSItem GetVSSItemByPath(string path, ItemReference parent)
         {
-            return GetVSSItemByPath(path, VSSItem.PreLoadOptions.DontCache, versionParent);
+            return GetVSSItemByPath(path, VSSItem.PreLoadOptions.DontCache, parent);
         }
 
         /// <summary>
         /// Returns (and sets up) a VSSItem, requesting an object from Source Safe and then creating the appropriate wrapper class around it.
         /// </summary>
         /// <param name="path">The SourceSafe path of the item</param>
-        /// <param name="asVersion">How the item should be loaded</param>
-        /// <param name="versionParent">The folder that holds the item</param>
-        public VSSItem GetVSSItemByPath(string path, VSSItem.PreLoadOptions asVersion, ItemReference versionParent)
+        /// <param name="options">How the item should be loaded</param>
+        /// <param name="parent">The folder that holds the item</param>
+        public VSSItem GetVSSItemByPath(string path, VSSItem.PreLoadOptions options, ItemReference parent)
         {
             // A cached path is returned directly, without contacting SourceSafe.
             if (!Items.ContainsKey(path))
@@ -192,14 +192,14 @@ namespace Dalraren.Krepost.Common.SourceSafe
                     if (Version == SourceSafeVersion.VSS6)
                     {
                         var item = vss6Database.get_VSSItem(path, false);
-                        itm = PopulateCorrectWrapper(item, asVersion, versionParent);
+                        itm = PopulateCorrectWrapper(item, options, parent);
                         LastItem = itm;
                         return itm;
                     }
                     else if (Version == SourceSafeVersion.VSS2005)
                     {
                         var item = vss2005Database.get_VSSItem(path, false);
-                        itm = PopulateCorrectWrapper(item, asVersion, versionParent);
+                        itm = PopulateCorrectWrapper(item, options, parent);
                         LastItem = itm;
                         return itm;
                     }
@@ -220,11 +220,11 @@ namespace Dalraren.Krepost.Common.SourceSafe
 
                         if (Version == SourceSafeVersion.VSS2005)
                         {
-                            itm = PopulateCorrectWrapper(itm.item2005, asVersion, itm.Parent);
+                            itm = PopulateCorrectWrapper(itm.item2005, options, itm.Parent);
                         }
                         else if (Version == SourceSafeVersion.VSS6)
                         {
-                            itm = PopulateCorrectWrapper(itm.item6, asVersion, itm.Parent);
+                            itm = PopulateCorrectWrapper(itm.item6, options, itm.Parent);
                         }
                     }
                     else
@@ -234,8 +234,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
                         // reaches the caller.
                         try
                         {
-                            var messageArgs = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.UnknownError, new System.Exception(string.Format("Failed to open \"{0}\" from VSS ({1})", path, e.Message), e), this);
-                            OnException(this, messageArgs);
+                            OnException(this, new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.UnknownError, new System.Exception(string.Format("Failed to open \"{0}\" from VSS ({1})", path, e.Message), e), this));
                         }
                         catch (Exception)
                         {
@@ -259,58 +258,53 @@ namespace Dalraren.Krepost.Common.SourceSafe
         /// <summary>
         /// Picks VSSFile for file items and ItemReference for anything else.
         /// </summary>
-        public VSSItem PopulateCorrectWrapper(Microsoft.SourceSafe6.IVSSItem itm, VSSItem.PreLoadOptions asVersion, ItemReference versionParent)
+        public VSSItem PopulateCorrectWrapper(Microsoft.SourceSafe6.IVSSItem itm, VSSItem.PreLoadOptions options, ItemReference parent)
         {
-            var itm2 = itm;
-            string n_path = itm.Spec;
+            var resolvedItem = itm;
+            string spec = itm.Spec;
 
             // If this is the root data path (i.e. Code, Data)
-            if (n_path.Length > 1 && n_path.Substring(0, 2) != "$/")
+            if (spec.Length > 1 && spec.Substring(0, 2) != "$/")
             {
                 // A spec lacking the "$/" prefix is rebuilt as a project path. For example,
                 // "$Code" becomes "$/Code/". The Length > 1 test keeps Substring(0, 2) in range.
-                string n_path2 = "$/" + n_path.Substring(1) + "/";
+                string projectSpec = "$/" + spec.Substring(1) + "/";
 
-                var alea = vss6Database.get_VSSItem(n_path2, false);
-                itm2 = alea;
+                resolvedItem = vss6Database.get_VSSItem(projectSpec, false);
             }
 
-            var trs = itm2.Type == Microsoft.SourceSafe6.VSSItemType.VSSITEM_FILE;
-
-            if (trs)
+            if (resolvedItem.Type == Microsoft.SourceSafe6.VSSItemType.VSSITEM_FILE)
             {
-                return new VSSFile(this, itm2, asVersion, versionParent);
+                return new VSSFile(this, resolvedItem, options, parent);
             }
             else
             {
-                return new ItemReference(this, itm2, asVersion, versionParent);
+                return new ItemReference(this, resolvedItem, options, parent);
             }
         }
-        public VSSItem PopulateCorrectWrapper(Microsoft.SourceSafe2005.IVSSItem itm, VSSItem.PreLoadOptions asVersion, ItemReference versionParent)
+        public VSSItem PopulateCorrectWrapper(Microsoft.SourceSafe2005.IVSSItem itm, VSSItem.PreLoadOptions options, ItemReference parent)
         {
-            var itm2 = itm;
-            string n_path = itm.Spec;
+            var resolvedItem = itm;
+            string spec = itm.Spec;
 
             // If this is the root data path (i.e. Code, Data)
-            if (n_path.Length > 1 && n_path.Substring(0, 2) != "$/")
+            if (spec.Length > 1 && spec.Substring(0, 2) != "$/")
             {
                 // Same rebuild as the VSS6 overload, using the 2005 database.
-                string n_path2 = "$/" + n_path.Substring(1) + "/";
+                string projectSpec = "$/" + spec.Substring(1) + "/";
 
-                var alea = vss2005Database.get_VSSItem(n_path2, false);
-                itm2 = alea;
+                resolvedItem = vss2005Database.get_VSSItem(projectSpec, false);
             }
 
 
 
-            var trs = itm2.Type == Microsoft.SourceSafe2005.VSSItemType.VSSITEM_FILE;
-            if (trs)
+            if (resolvedItem.Type == Microsoft.SourceSafe2005.VSSItemType.VSSITEM_FILE)
             {
-                return new VSSFile(this, itm2, asVersion, versionParent);
+                return new VSSFile(this, resolvedItem, options, parent);
             }
             else
             {
-                return new ItemReference(this, itm2, asVersion, versionParent);
+                return new ItemReference(this, resolvedItem, options, parent);
             }
         }
         /// <summary>
@@ -322,27 +316,23 @@ namespace Dalraren.Krepost.Common.SourceSafe
             // Finds an item by listing its parent project and matching Spec exactly. The path must
             // contain a '/' after trailing slashes are trimmed, or Substring throws.
             Logger._debug(string.Format("[SourceSafeDatabase.GetVSSItemByPathNoVersion] Get item by path: \"{0}\"", path));
-            var path2 = path;
-            string owner_path = path2;
-            int index = 0;
-            string owner_path2 = path2;
             // Example: "$/Code/a.txt" and "$/Code/Sub/" both give the owner "$/Code/", since a
             // trailing '/' is trimmed before the last '/' is found.
-            string owner_path3 = owner_path.Substring(index, owner_path2.TrimEnd(new char[] { '/' }).LastIndexOf("/")) + "/";
+            string ownerPath = path.Substring(0, path.TrimEnd(new char[] { '/' }).LastIndexOf("/")) + "/";
 
-            var item = GetVSSItemByPath(owner_path3, VSSItem.PreLoadOptions.AsContained, null) as ItemReference;
+            var owner = GetVSSItemByPath(ownerPath, VSSItem.PreLoadOptions.AsContained, null) as ItemReference;
 
             // Only an exact Spec match is returned. Items of any other wrapper type are skipped. An
             // owner that could not be opened (null) has nothing to list, so the item is not found.
-            foreach (VSSItem ss in item == null ? new List<VSSItem>() : item.GetItems())
+            foreach (VSSItem child in owner == null ? new List<VSSItem>() : owner.GetItems())
             {
-                if (ss is VSSFile && ss.Spec == path)
+                if (child is VSSFile && child.Spec == path)
                 {
-                    return ss;
+                    return child;
                 }
-                else if (ss is ItemReference && ss.Spec == path)
+                else if (child is ItemReference && child.Spec == path)
                 {
-                    return ss;
+                    return child;
                 }
             }
             Logger._debug(string.Format("[SourceSafeDatabase.GetVSSItemByPathNoVersion] Couldn't find an item at \"{0}\". Throwing exception.", path));
@@ -368,7 +358,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
             {
                 return;
             }
-            OnKreposterErrorLog(this, new ItemChangedEventArgs(project, project.Deleted ? options | VSSItem.PreLoadOptions.Rollback : options));
+            OnKreposterProjectFound(this, new ItemChangedEventArgs(project, project.Deleted ? options | VSSItem.PreLoadOptions.Rollback : options));
             foreach (VSSItem child in project.GetItems())
             {
                 ProcessItem(child, options);
@@ -392,16 +382,16 @@ namespace Dalraren.Krepost.Common.SourceSafe
 
 
 
-        public void OnKreposterErrorLog(object sender, ItemChangedEventArgs e)
+        public void OnKreposterProjectFound(object sender, ItemChangedEventArgs e)
         {
             // Unlike OnException, this and the other log events are silently dropped when nobody
             // subscribes.
-            if (KreposterErrorLog != null)
+            if (KreposterProjectFound != null)
             {
-                KreposterErrorLog(sender, e);
+                KreposterProjectFound(sender, e);
             }
         }
-        public event EventHandler<ItemChangedEventArgs> KreposterErrorLog;
+        public event EventHandler<ItemChangedEventArgs> KreposterProjectFound;
 
 
 
@@ -415,24 +405,24 @@ namespace Dalraren.Krepost.Common.SourceSafe
         public event EventHandler KreposterDebugLog;
 
 
-        public void OnKreposterVerboseLog(object sender, FileFoundArgs e)
+        public void OnKreposterFileFound(object sender, FileFoundArgs e)
         {
-            if (KreposterVerboseLog != null)
+            if (KreposterFileFound != null)
             {
-                KreposterVerboseLog(sender, e);
+                KreposterFileFound(sender, e);
             }
         }
-        public event EventHandler<FileFoundArgs> KreposterVerboseLog;
+        public event EventHandler<FileFoundArgs> KreposterFileFound;
 
 
 
-        public void OnKreposterActionStarting(object sender, VersionDownloadArgs e)
+        public void OnKreposterVersionFound(object sender, VersionDownloadArgs e)
         {
-            if (KreposterActionStarting != null)
+            if (KreposterVersionFound != null)
             {
-                KreposterActionStarting(sender, e);
+                KreposterVersionFound(sender, e);
             }
         }
-        public event EventHandler<VersionDownloadArgs> KreposterActionStarting;
+        public event EventHandler<VersionDownloadArgs> KreposterVersionFound;
     }
 }

@@ -60,8 +60,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
       {
         try
         {
-          DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.ItemPropertiesFailed, ex, (object) this);
-          this.db.OnException((object) this, exception);
+          this.db.OnException(this, new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.ItemPropertiesFailed, ex, this));
         }
         catch (Exception)
         {
@@ -72,9 +71,9 @@ namespace Dalraren.Krepost.Common.SourceSafe
       if (this.Spec.LastIndexOf(StringDecoder.DecodeString(1907189919)) >= 0)
         this.Extension = this.Spec.Substring(this.Spec.LastIndexOf(StringDecoder.DecodeString(1907189919)) + 1).ToLower();
       if ((preLoadOptions & VSSItem.PreLoadOptions.FileHistory) == VSSItem.PreLoadOptions.FileHistory)
-        this.LoadFileHistory((object) item);
+        this.LoadFileHistory(item);
       // Raised last so listeners see the extension and any preloaded history.
-      this.db.OnKreposterVerboseLog((object) this, new FileFoundArgs(this));
+      this.db.OnKreposterFileFound(this, new FileFoundArgs(this));
     }
 
     public VSSFile(SourceSafeDatabase db, Microsoft.SourceSafe6.IVSSItem item, VSSItem.PreLoadOptions preLoadOptions, ItemReference parent)
@@ -93,8 +92,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
       {
         try
         {
-          DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.ItemPropertiesFailed, ex, (object) this);
-          this.db.OnException((object) this, exception);
+          this.db.OnException(this, new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.ItemPropertiesFailed, ex, this));
         }
         catch (Exception)
         {
@@ -103,8 +101,8 @@ namespace Dalraren.Krepost.Common.SourceSafe
       if (this.Spec.LastIndexOf(StringDecoder.DecodeString(1907189919)) >= 0)
         this.Extension = this.Spec.Substring(this.Spec.LastIndexOf(StringDecoder.DecodeString(1907189919)) + 1).ToLower();
       if ((preLoadOptions & VSSItem.PreLoadOptions.FileHistory) == VSSItem.PreLoadOptions.FileHistory)
-        this.LoadFileHistory((object) item);
-      this.db.OnKreposterVerboseLog((object) this, new FileFoundArgs(this));
+        this.LoadFileHistory(item);
+      this.db.OnKreposterFileFound(this, new FileFoundArgs(this));
     }
 
     /// <summary>
@@ -117,15 +115,15 @@ namespace Dalraren.Krepost.Common.SourceSafe
       try
       {
         if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
-          ((Microsoft.SourceSafe6.IVSSItem) this.item6.get_Version((object) Version)).Get(ref targetFile, 67111049);
+          this.item6.get_Version(Version).Get(ref targetFile, VSSVersion.GetFlags);
         else if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
-          ((Microsoft.SourceSafe2005.IVSSItem) this.item2005.get_Version((object) Version)).Get(ref targetFile, 67111049);
+          this.item2005.get_Version(Version).Get(ref targetFile, VSSVersion.GetFlags);
       }
       catch (Exception ex)
       {
         if (ex.Message == StringDecoder.DecodeString(1907189911))
         {
-          Logger.Log(string.Format(StringDecoder.DecodeString(1907189880), (object) this.Spec, (object) Version));
+          Logger.Log(string.Format(StringDecoder.DecodeString(1907189880), this.Spec, Version));
           // Deleting first lets the placeholder replace any partial file left by the failed get.
           if (FileHelper.Exists(targetFile))
             FileHelper.Delete(targetFile);
@@ -166,13 +164,13 @@ namespace Dalraren.Krepost.Common.SourceSafe
       if (!this.historyLoaded)
       {
         if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
-          this.LoadFileHistory((object) this.item6);
+          this.LoadFileHistory(this.item6);
         else if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
-          this.LoadFileHistory((object) this.item2005);
+          this.LoadFileHistory(this.item2005);
         else
           throw new NotSupportedException();
       }
-      return (List<VSSVersion>) this.versions;
+      return this.versions;
     }
 
     /// <summary>
@@ -182,23 +180,23 @@ namespace Dalraren.Krepost.Common.SourceSafe
     /// </summary>
     private void LoadFileHistory(object item)
     {
-      int num = 0;
-      Microsoft.SourceSafe6.IVSSVersions ivssVersions1;
-      Microsoft.SourceSafe2005.IVSSVersions ivssVersions2;
+      int retries = 0;
+      Microsoft.SourceSafe6.IVSSVersions versions6;
+      Microsoft.SourceSafe2005.IVSSVersions versions2005;
       while (true)
       {
-        ivssVersions1 = (Microsoft.SourceSafe6.IVSSVersions) null;
-        ivssVersions2 = (Microsoft.SourceSafe2005.IVSSVersions) null;
+        versions6 = null;
+        versions2005 = null;
         try
         {
           if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
           {
-            ivssVersions1 = ((Microsoft.SourceSafe6.IVSSItem) item).get_Versions(0);
+            versions6 = ((Microsoft.SourceSafe6.IVSSItem) item).get_Versions(0);
             break;
           }
           if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
           {
-            ivssVersions2 = ((Microsoft.SourceSafe2005.IVSSItem) item).get_Versions(0);
+            versions2005 = ((Microsoft.SourceSafe2005.IVSSItem) item).get_Versions(0);
             break;
           }
           throw new NotSupportedException();
@@ -207,17 +205,16 @@ namespace Dalraren.Krepost.Common.SourceSafe
         {
           // Only errors whose text contains a specific marker are retried, after 15, 30, 45 ms and
           // so on, up to MAXRETRIES_GETVERSIONS times.
-          if (ex.ToString().ToLower().Contains(StringDecoder.DecodeString(1907190060)) && num < VSSFile.MAXRETRIES_GETVERSIONS)
+          if (ex.ToString().ToLower().Contains(StringDecoder.DecodeString(1907190060)) && retries < VSSFile.MAXRETRIES_GETVERSIONS)
           {
-            ++num;
-            Thread.Sleep(num * 15);
+            ++retries;
+            Thread.Sleep(retries * 15);
           }
           else
           {
             try
             {
-              DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.GetVersionsFailed, (Exception) ex, (object) this);
-              this.db.OnException((object) this, exception);
+              this.db.OnException(this, new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.GetVersionsFailed, ex, this));
             }
             catch (Exception)
             {
@@ -232,33 +229,31 @@ namespace Dalraren.Krepost.Common.SourceSafe
       DateTime dateTime = new DateTime(2011, 1, 1);
       if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
       {
-        foreach (Microsoft.SourceSafe6.VSSVersion ver in ivssVersions1)
+        foreach (Microsoft.SourceSafe6.VSSVersion ver in versions6)
         {
           if (((Microsoft.SourceSafe6.IVSSVersion) ver).Date >= dateTime)
             continue;
           // Runs before the filter, so every label version is recorded in a label list even when
           // it is left out of versions.
-          bool isLabel = this.CheckIfLabel((object) ver, this.fileLabels, this.folderLabels);
+          bool isLabel = this.CheckIfLabel(ver, this.fileLabels, this.folderLabels);
           // A label version is kept only when its action lacks the given prefix. Non-label
           // versions are always kept.
-          if (!isLabel || !((Microsoft.SourceSafe6.IVSSVersion) ver).Action.StartsWith(StringDecoder.DecodeString(1907190028)))
+          if (!isLabel || !ver.Action.StartsWith(StringDecoder.DecodeString(1907190028)))
           {
-            VSSVersion vssVersion = new VSSVersion((VSSItem) this, (Microsoft.SourceSafe6.IVSSItem) item, (Microsoft.SourceSafe6.IVSSVersion) ver, isLabel);
-            this.versions.Add(vssVersion);
+            this.versions.Add(new VSSVersion(this, (Microsoft.SourceSafe6.IVSSItem) item, ver, isLabel));
           }
         }
       }
       if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
       {
-        foreach (Microsoft.SourceSafe2005.VSSVersion ver in ivssVersions2)
+        foreach (Microsoft.SourceSafe2005.VSSVersion ver in versions2005)
         {
           if (((Microsoft.SourceSafe2005.IVSSVersion) ver).Date >= dateTime)
             continue;
-          bool isLabel = this.CheckIfLabel((object) ver, this.fileLabels, this.folderLabels);
-          if (!isLabel || !((Microsoft.SourceSafe2005.IVSSVersion) ver).Action.StartsWith(StringDecoder.DecodeString(1907190028)))
+          bool isLabel = this.CheckIfLabel(ver, this.fileLabels, this.folderLabels);
+          if (!isLabel || !ver.Action.StartsWith(StringDecoder.DecodeString(1907190028)))
           {
-            VSSVersion vssVersion = new VSSVersion((VSSItem) this, (Microsoft.SourceSafe2005.IVSSItem) item, (Microsoft.SourceSafe2005.IVSSVersion) ver, isLabel);
-            this.versions.Add(vssVersion);
+            this.versions.Add(new VSSVersion(this, (Microsoft.SourceSafe2005.IVSSItem) item, ver, isLabel));
           }
         }
       }
@@ -276,33 +271,33 @@ namespace Dalraren.Krepost.Common.SourceSafe
     /// </summary>
     private bool CheckIfLabel(
       object comVersion,
-      List<VSSLabel> tmpFileLabels,
-      List<VSSLabel> tmpFolderLabels)
+      List<VSSLabel> fileLabels,
+      List<VSSLabel> folderLabels)
     {
-      bool flag = true;
+      bool isLabel = true;
       if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
-        flag = !string.IsNullOrEmpty(((Microsoft.SourceSafe6.IVSSVersion) (Microsoft.SourceSafe6.VSSVersion) comVersion).Label) || !string.IsNullOrEmpty(((Microsoft.SourceSafe6.IVSSVersion) (Microsoft.SourceSafe6.VSSVersion) comVersion).LabelComment);
+        isLabel = !string.IsNullOrEmpty(((Microsoft.SourceSafe6.IVSSVersion) comVersion).Label) || !string.IsNullOrEmpty(((Microsoft.SourceSafe6.IVSSVersion) comVersion).LabelComment);
       if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
-        flag = !string.IsNullOrEmpty(((Microsoft.SourceSafe2005.IVSSVersion) (Microsoft.SourceSafe2005.VSSVersion) comVersion).Label) || !string.IsNullOrEmpty(((Microsoft.SourceSafe2005.IVSSVersion) (Microsoft.SourceSafe2005.VSSVersion) comVersion).LabelComment);
-      if (flag)
+        isLabel = !string.IsNullOrEmpty(((Microsoft.SourceSafe2005.IVSSVersion) comVersion).Label) || !string.IsNullOrEmpty(((Microsoft.SourceSafe2005.IVSSVersion) comVersion).LabelComment);
+      if (isLabel)
       {
         string inheritedLabel = this.CheckIfInheritedLabel(comVersion);
         if (inheritedLabel != string.Empty)
         {
           if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
-            tmpFolderLabels.Add(new VSSLabel(inheritedLabel, (Microsoft.SourceSafe6.IVSSVersion) comVersion));
+            folderLabels.Add(new VSSLabel(inheritedLabel, (Microsoft.SourceSafe6.IVSSVersion) comVersion));
           if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
-            tmpFolderLabels.Add(new VSSLabel(inheritedLabel, (Microsoft.SourceSafe2005.IVSSVersion) comVersion));
+            folderLabels.Add(new VSSLabel(inheritedLabel, (Microsoft.SourceSafe2005.IVSSVersion) comVersion));
         }
         else
         {
           if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
-            tmpFileLabels.Add(new VSSLabel(this.Spec, (Microsoft.SourceSafe6.IVSSVersion) comVersion));
+            fileLabels.Add(new VSSLabel(this.Spec, (Microsoft.SourceSafe6.IVSSVersion) comVersion));
           if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
-            tmpFileLabels.Add(new VSSLabel(this.Spec, (Microsoft.SourceSafe2005.IVSSVersion) comVersion));
+            fileLabels.Add(new VSSLabel(this.Spec, (Microsoft.SourceSafe2005.IVSSVersion) comVersion));
         }
       }
-      return flag;
+      return isLabel;
     }
 
     /// <summary>
@@ -312,36 +307,35 @@ namespace Dalraren.Krepost.Common.SourceSafe
     /// </summary>
     private string CheckIfInheritedLabel(object comVersion)
     {
-      string str = string.Empty;
-      int num = 0;
+      string labelItemSpec = string.Empty;
+      int retries = 0;
       while (true)
       {
         try
         {
           if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS6)
-            str = ((Microsoft.SourceSafe6.IVSSItem) ((Microsoft.SourceSafe6.IVSSVersion) comVersion).VSSItem).Spec;
+            labelItemSpec = ((Microsoft.SourceSafe6.IVSSVersion) comVersion).VSSItem.Spec;
           else if (this.vssVersion == SourceSafeDatabase.SourceSafeVersion.VSS2005)
-            str = ((Microsoft.SourceSafe2005.IVSSItem) ((Microsoft.SourceSafe2005.IVSSVersion) comVersion).VSSItem).Spec;
+            labelItemSpec = ((Microsoft.SourceSafe2005.IVSSVersion) comVersion).VSSItem.Spec;
           else
             throw new NotSupportedException();
-          if (str != this.Spec)
-            return str;
+          if (labelItemSpec != this.Spec)
+            return labelItemSpec;
           break;
         }
         catch (COMException ex)
         {
           // With the default of two retries the waits are 15 ms and 30 ms.
-          if (ex.ToString().ToLower().Contains(StringDecoder.DecodeString(1907190045)) && num < VSSFile.MAXRETRIES_PARSEACTION)
+          if (ex.ToString().ToLower().Contains(StringDecoder.DecodeString(1907190045)) && retries < VSSFile.MAXRETRIES_PARSEACTION)
           {
-            ++num;
-            Thread.Sleep(num * 15);
+            ++retries;
+            Thread.Sleep(retries * 15);
           }
           else
           {
             try
             {
-              DatabaseMessageArgs exception = new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.GetLabelItemFailed, (Exception) ex, (object) this);
-              this.db.OnException((object) this, exception);
+              this.db.OnException(this, new DatabaseMessageArgs(DatabaseMessageArgs.DatabaseMessageKind.GetLabelItemFailed, ex, this));
             }
             catch (Exception)
             {
@@ -369,7 +363,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
       public void Add(VSSVersion version)
       {
         if (version.VSSItem == null)
-          version.VSSItem = (VSSItem) this.VSSFile;
+          version.VSSItem = this.VSSFile;
         base.Add(version);
       }
     }

@@ -57,7 +57,6 @@ namespace Dalraren.Krepost.Common.SourceSafe
       if (db.CacheItems && !db.Items.ContainsKey(Spec))
         db.Items.Add(Spec, this);
       this.Parent = parent;
-      int num;
       try
       {
         // When the physical name cannot be cleaned, the hash of its lowercased form is used
@@ -66,22 +65,10 @@ namespace Dalraren.Krepost.Common.SourceSafe
       }
       catch (Exception)
       {
-        VSSItem vssItem = this;
-        num = physical.ToLower().GetHashCode();
-        string str = num.ToString(StringDecoder.DecodeString(1907189511));
-        vssItem.Physical = str;
+        this.Physical = physical.ToLower().GetHashCode().ToString(StringDecoder.DecodeString(1907189511));
       }
       this.CRC = CRC;
-      string format = StringDecoder.DecodeString(1907189523);
-      object[] objArray = new object[5]
-      {
-                (object) this.Spec,
-                (object) this.VersionNumber,
-                (object) this.Name,
-                (object) this.Physical,
-                (object) this.CRC
-      };
-      Logger.Log(string.Format(format, objArray));
+      Logger.Log(string.Format(StringDecoder.DecodeString(1907189523), this.Spec, this.VersionNumber, this.Name, this.Physical, this.CRC));
     }
 
     protected VSSItem(
@@ -173,7 +160,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
     /// </summary>
     public static string SpecToZipFilePath(string Spec, int VersionNumber, string Physical)
     {
-      return string.Format(StringDecoder.DecodeString(1907189928), (object) Physical, (object) VersionNumber.ToString(StringDecoder.DecodeString(1907189949)), (object) Spec.ToLower().GetHashCode());
+      return string.Format(StringDecoder.DecodeString(1907189928), Physical, VersionNumber.ToString(StringDecoder.DecodeString(1907189949)), Spec.ToLower().GetHashCode());
     }
 
     /// <summary>
@@ -183,13 +170,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
     /// </summary>
     public static string SpecToRepositoryFilePath(string Spec)
     {
-      string spec = Spec;
-      char[] chArray1 = new char[1]{ '$' };
-      string str1 = spec.TrimStart(chArray1);
-      char[] chArray2 = new char[1]{ '/' };
-      string str2 = str1.TrimStart(chArray2);
-      char[] chArray3 = new char[1]{ '.' };
-      Spec = str2.TrimEnd(chArray3).Replace('/', '\\').Trim();
+      Spec = Spec.TrimStart('$').TrimStart('/').TrimEnd('.').Replace('/', '\\').Trim();
       return Regex.Replace(Spec, StringDecoder.DecodeString(1907189899), StringDecoder.DecodeString(1907189895));
     }
   }

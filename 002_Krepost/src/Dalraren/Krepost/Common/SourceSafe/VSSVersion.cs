@@ -22,7 +22,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
     /// <summary>
     /// The flags a version is fetched with, the same that VSSFile.DownloadVersion uses.
     /// </summary>
-    private const int GetFlags = 67111049;
+    internal const int GetFlags = 67111049;
 
     [XmlAttribute]
     public string Username;
@@ -46,7 +46,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
     public VSSVersion(VSSItem item, Microsoft.SourceSafe2005.IVSSItem comItem, Microsoft.SourceSafe2005.IVSSVersion comVersion, bool isLabel)
       : this(item, comVersion.Username, comVersion.Date, comVersion.VersionNumber, comVersion.Action, comVersion.Comment, isLabel)
     {
-      item.db.OnKreposterActionStarting((object) item.db, new VersionDownloadArgs(this, (object) comItem.get_Version((object) this.VersionNumber), GetFlags, null, 0));
+      item.db.OnKreposterVersionFound(item.db, new VersionDownloadArgs(this, comItem.get_Version(this.VersionNumber), GetFlags, null, 0));
     }
 
     /// <summary>
@@ -56,7 +56,7 @@ namespace Dalraren.Krepost.Common.SourceSafe
     public VSSVersion(VSSItem item, Microsoft.SourceSafe6.IVSSItem comItem, Microsoft.SourceSafe6.IVSSVersion comVersion, bool isLabel)
       : this(item, comVersion.Username, comVersion.Date, comVersion.VersionNumber, comVersion.Action, comVersion.Comment, isLabel)
     {
-      item.db.OnKreposterActionStarting((object) item.db, new VersionDownloadArgs(this, null, 0, (object) comItem.get_Version((object) this.VersionNumber), GetFlags));
+      item.db.OnKreposterVersionFound(item.db, new VersionDownloadArgs(this, null, 0, comItem.get_Version(this.VersionNumber), GetFlags));
     }
 
     private VSSVersion(VSSItem item, string username, DateTime date, int versionNumber, string action, string comment, bool isLabel)
