@@ -21,7 +21,7 @@ namespace Microsoft.SourceSafe2005
         /// </summary>
         private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
         /// <summary>
-        /// Finds the connection point for the outgoing event interface identified by g and starts
+        /// Finds the connection point for the outgoing event interface identified by iid and starts
         /// an empty helper list. It is called only under the lock and only when m_ConnectionPoint
         /// is null.
         /// </summary>
@@ -31,11 +31,9 @@ namespace Microsoft.SourceSafe2005
             // This identifies the event interface whose connection point is requested. It must
             // match the interface that IVSSEventsOld_SinkHelper implements, or the container will
             // not find a matching connection point.
-            System.Guid g = new System.Guid(new byte[] {0xe9, 0xd4, 0x3c, 0x78, 0x54, 0x9d, 0xcf, 0x11, 0xb8, 0xee, 0x00, 0x60, 0x8c, 0xc9, 0xa7, 0x1f});
-            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref g, out tmpConnectionPoint);
-            // The out value is already typed as IConnectionPoint, so this cast does not change the
-            // object.
-            this.m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)tmpConnectionPoint;
+            System.Guid iid = new System.Guid(new byte[] {0xe9, 0xd4, 0x3c, 0x78, 0x54, 0x9d, 0xcf, 0x11, 0xb8, 0xee, 0x00, 0x60, 0x8c, 0xc9, 0xa7, 0x1f});
+            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)this.m_wkConnectionPointContainer.Target).FindConnectionPoint(ref iid, out tmpConnectionPoint);
+            this.m_ConnectionPoint = tmpConnectionPoint;
             // A fresh list replaces whatever was there, which is only null when Init runs.
             this.m_aEventSinkHelpers = new System.Collections.ArrayList();
         }

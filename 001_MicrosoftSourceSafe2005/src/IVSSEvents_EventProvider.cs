@@ -46,7 +46,7 @@ namespace Microsoft.SourceSafe2005 {
             // IConnectionPointContainer from ComTypes surfaces a failing HRESULT as an exception,
             // so a source that lacks this interface throws here and leaves the fields unchanged.
             tmpConnectionPointContainer.FindConnectionPoint(ref tmpIID, out tmpConnectionPoint);
-            m_ConnectionPoint = ((IConnectionPoint)(tmpConnectionPoint));
+            m_ConnectionPoint = tmpConnectionPoint;
             // A fresh list replaces any earlier one. That is consistent because Init runs only
             // when the connection point is null, which the remove methods set together with
             // nulling this list.

@@ -54,7 +54,7 @@ public sealed class FolderPickerDialog : CommonDialog
     public static FolderPickerDialog CreateNewStylePicker() 
     {
         FolderPickerDialog dialog = new FolderPickerDialog();
-        dialog.ConfigureSaveDialogue();
+        dialog.ConfigurePrinterBrowsing();
         return dialog;
     }
 
@@ -64,11 +64,11 @@ public sealed class FolderPickerDialog : CommonDialog
     public static FolderPickerDialog CreateLegacyPicker() 
     {
         FolderPickerDialog dialog = new FolderPickerDialog();
-        dialog.ConfigureOpenDialogue();
+        dialog.ConfigureComputerBrowsing();
         return dialog;
     }
 
-    private void ConfigureSaveDialogue() 
+    private void ConfigurePrinterBrowsing() 
     {
         this._dialogMode += BIF_BROWSEFORPRINTER;
         this.SetDescription("Рабочий стол");
@@ -77,7 +77,7 @@ public sealed class FolderPickerDialog : CommonDialog
         this.SetShowEditBox(false);
     }
 
-    private void ConfigureOpenDialogue()
+    private void ConfigureComputerBrowsing()
     {
         this._dialogMode += BIF_BROWSEFORCOMPUTER;
         this.SetDescription("Рабочий стол");

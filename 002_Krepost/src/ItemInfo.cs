@@ -4,27 +4,27 @@ public sealed partial class ItemInfo
   /// <summary>
   /// Each shorter constructor passes null for the omitted values and ends in the four-argument one.
   /// </summary>
-  public ItemInfo(string name) : this(name, (string) null)
+  public ItemInfo(string name) : this(name, null)
   {
   }
 
   
-  public ItemInfo(string name, string text) : this(name, text, (string) null)
+  public ItemInfo(string name, string text) : this(name, text, null)
   {
   }
 
   
-  public ItemInfo(string name, string text, string description) : this(name, text, description, (System.Drawing.Image) null)
+  public ItemInfo(string name, string text, string description) : this(name, text, description, null)
   {
   }
 
   
   public ItemInfo(string name, string text, string description, System.Drawing.Image image)
   {
-    this.cv(name);
-    this.cw(text);
-    this.cx(description);
-    this.cu(image);
+    this.SetName(name);
+    this.SetText(text);
+    this.SetDescription(description);
+    this.SetImage(image);
   }
 
   
@@ -43,12 +43,7 @@ public sealed partial class ItemInfo
         // The limit is formatted into the message with the UI culture, not the current formatting
         // culture.
         System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
-        string format = StringDecoder.DecodeString(1907187887);
-        string message;
-        object[] args = new object[1];
-        args[0] = (object) 100;
-        message = string.Format((System.IFormatProvider) culture, format, args);
-        throw new System.ArgumentException(message, StringDecoder.DecodeString(1907187856));
+        throw new System.ArgumentException(string.Format(culture, StringDecoder.DecodeString(1907187887), 100), StringDecoder.DecodeString(1907187856));
       }
       this.name = value;
     }

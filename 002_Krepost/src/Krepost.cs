@@ -25,8 +25,8 @@ public sealed class CheckableTreeNode : INotifyPropertyChanged
     /// </summary>
     public CheckableTreeNode (string strName)
     {
-        Initialize (strName);
-        Initialize (new List<CheckableTreeNode> ());
+        SetName (strName);
+        SetChildren (new List<CheckableTreeNode> ());
     }
 
     public CheckableTreeNode (string strName, Dalraren.Krepost.Common.SourceSafe.VSSItem objVsItem) : this (strName)
@@ -78,7 +78,7 @@ public sealed class CheckableTreeNode : INotifyPropertyChanged
     public void InitializeHierarchy ()
     {
         if (_parent == null)
-            Initialize (true);
+            SetIsInitiallySelected (true);
 
         foreach(CheckableTreeNode child in Children)
         {
@@ -95,7 +95,7 @@ public sealed class CheckableTreeNode : INotifyPropertyChanged
 
     public List<CheckableTreeNode> Children { get; private set; }
 
-    void Initialize (List<CheckableTreeNode> children)
+    void SetChildren (List<CheckableTreeNode> children)
     {
         this.Children = children;
     }
@@ -106,7 +106,7 @@ public sealed class CheckableTreeNode : INotifyPropertyChanged
 
     public bool IsInitiallySelected { get; private set; }
 
-    void Initialize (bool isInitiallySelected)
+    void SetIsInitiallySelected (bool isInitiallySelected)
     {
         this.IsInitiallySelected = isInitiallySelected;           
     }
@@ -117,7 +117,7 @@ public sealed class CheckableTreeNode : INotifyPropertyChanged
 
     public string Name { get; private set; }
 
-    void Initialize (string name)
+    void SetName (string name)
     {
         this.Name = name;
     }
@@ -249,7 +249,7 @@ sealed class KeyValueFile
 {
     static readonly int UTCOffset;
 
-    readonly string criFilePath;
+    readonly string filePath;
     DateTime BackupTimestamp;
     string title;
 
@@ -285,8 +285,8 @@ sealed class KeyValueFile
         if (!FileHelper.Exists (backupDirectoryAbsolute))
             throw new FileNotFoundException (Localization.Krepost_Message_CRINotFound, backupDirectoryAbsolute);
 
-        criFilePath = backupDirectoryAbsolute;
-        using (FileStream fsMultipleReadAccess = Alphaleonis.Win32.Filesystem.File.OpenRead (criFilePath))
+        filePath = backupDirectoryAbsolute;
+        using (FileStream fsMultipleReadAccess = Alphaleonis.Win32.Filesystem.File.OpenRead (filePath))
         {
             string stringCurrent;
             string[] stringSplitted;
@@ -304,7 +304,7 @@ sealed class KeyValueFile
                 // A header without a second token throws IndexOutOfRangeException. A non-numeric
                 // length throws FormatException.
                 numberLength = int.Parse (stringSplitted [1]);
-                stringKey = readLine (fsMultipleReadAccess, numberLength);
+                stringKey = readBlock (fsMultipleReadAccess, numberLength);
 
                 // The byte after the counted data must be LF (10). Otherwise the file is rejected.
                 if (10 != fsMultipleReadAccess.ReadByte ())
@@ -313,7 +313,7 @@ sealed class KeyValueFile
                 stringCurrent = readLine (fsMultipleReadAccess);
                 stringSplitted = stringCurrent.Split (' ');
                 numberLength = int.Parse (stringSplitted [1]);
-                stringValue = readLine (fsMultipleReadAccess, numberLength);
+                stringValue = readBlock (fsMultipleReadAccess, numberLength);
 
                 if(10 !=  fsMultipleReadAccess.ReadByte())
                     throw new Exception (Localization.Krepost_Message_CRIMalformedException);
@@ -343,7 +343,7 @@ sealed class KeyValueFile
     /// Reads by the byte count from the header, not up to a newline, so values may contain line
     /// breaks. It stops early at end of stream.
     /// </summary>
-    string readLine (Stream fs, int numberLength)
+    string readBlock (Stream fs, int numberLength)
     {
         byte [] data = new byte [numberLength];
         byte [] temp = new byte [numberLength];
@@ -399,15 +399,13 @@ sealed class KeyValueFile
 
     KeyValuePair<string, string> locateProperty (string propertyName)
     {
-        KeyValuePair<string, string> property;
-        foreach (KeyValuePair<string, string> properties in entries)
+        foreach (KeyValuePair<string, string> entry in entries)
         {
             // The comparison is case-sensitive and culture-aware. With duplicate keys, the first
             // one wins.
-            if (String.Compare (properties.Key, propertyName, false) == 0)
+            if (String.Compare (entry.Key, propertyName, false) == 0)
                 {
-                    property = properties;
-                    return property;
+                    return entry;
                 }
             }
         throw new ArgumentOutOfRangeException ("name", String.Format (Localization.Krepost_Message_CRIPropertyNotFound, propertyName));
@@ -418,7 +416,7 @@ sealed class KeyValueFile
     /// </summary>
     public void Save ()
     {
-        using (FileStream file = Alphaleonis.Win32.Filesystem.File.Open (criFilePath, Alphaleonis.Win32.Filesystem.FileMode.Open, Alphaleonis.Win32.Filesystem.FileAccess.Write))
+        using (FileStream file = Alphaleonis.Win32.Filesystem.File.Open (filePath, Alphaleonis.Win32.Filesystem.FileMode.Open, Alphaleonis.Win32.Filesystem.FileAccess.Write))
         {
             foreach (KeyValuePair<string, string> property in entries)
             {
@@ -430,19 +428,18 @@ sealed class KeyValueFile
     }
 
     /// <summary>
-    /// Writes a header line built from s1 and the value's byte count, then the value itself.
-    /// Each line ends with LF.
+    /// Writes a header line built from headerFormat and the value's byte count, then the value
+    /// itself. Each line ends with LF.
     /// </summary>
-    void writeLine (Stream file, string s1, string s2)
+    void writeLine (Stream file, string headerFormat, string value)
     {
-        string s3 = String.Format (s1, Encoding.Default.GetByteCount (s2));
-        writeLine (file, s3);
-        writeLine (file, s2);
+        writeLine (file, String.Format (headerFormat, Encoding.Default.GetByteCount (value)));
+        writeLine (file, value);
     }
 
-    void writeLine (Stream file, string format)
+    void writeLine (Stream file, string line)
     {
-        byte[] buffer = Encoding.Default.GetBytes (format);
+        byte[] buffer = Encoding.Default.GetBytes (line);
         file.Write (buffer, 0, buffer.Length);
         file.WriteByte (10);
     }
@@ -534,7 +531,7 @@ internal static class ShellNative
         /// allocator from SHGetMalloc.
         /// </summary>
         [DllImport ("Shell32.dll", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Winapi)]
-        public static extern IntPtr SHBrowseForFolder ([In] BrowseInfo pidl);
+        public static extern IntPtr SHBrowseForFolder ([In] BrowseInfo browseInfo);
 
         [DllImport ("shell32.dll")]
         public static extern Int32 SHGetMalloc ([Out, MarshalAs (UnmanagedType.LPArray, SizeConst = 0)] IMalloc [] malloc);
