@@ -148,13 +148,13 @@ namespace SourceSafeStandIn
             }
         }
 
-        private int ParseBlock(List<KeyValuePair<string, string>> block, string path, int line, int lastNumber)
+        private int ParseBlock(List<KeyValuePair<string, string>> block, string path, int startLine, int lastNumber)
         {
             Record r = null;
             bool hasDate = false;
             foreach (var kv in block)
             {
-                string where = string.Format("{0}, record at line {1}, key \"{2}\"", path, line, kv.Key);
+                string where = string.Format("{0}, record at line {1}, key \"{2}\"", path, startLine, kv.Key);
                 switch (kv.Key)
                 {
                     case "deleted": Deleted = ParseBool(kv.Value, where); continue;
@@ -181,7 +181,7 @@ namespace SourceSafeStandIn
             if (r == null)
                 return lastNumber;
             if (!hasDate)
-                throw new FormatException(string.Format("{0}, record at line {1}: no date", path, line));
+                throw new FormatException(string.Format("{0}, record at line {1}: no date", path, startLine));
             Records.Add(r);
             return r.Number;
         }
@@ -252,7 +252,7 @@ namespace SourceSafeStandIn
 
         public int Type
         {
-            get { return Node.IsProject ? 0 : 1; }
+            get { return Node.IsProject ? Microsoft.SourceSafe2005.VSSItemType.VSSITEM_PROJECT : Microsoft.SourceSafe2005.VSSItemType.VSSITEM_FILE; }
         }
 
         public byte[] Content
